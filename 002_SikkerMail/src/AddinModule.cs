@@ -1,7 +1,6 @@
 using AddinExpress.MSO;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
-using SikkerMail.Cryptography;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
