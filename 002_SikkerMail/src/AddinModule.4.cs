@@ -30,7 +30,7 @@ namespace SikkerMail
             {
                 ResetUserProperties(false);
 
-                var wsdl = new WebService();
+                var wsdl = new WebService(Config.WebServiceUrl);
                 lastWSSucess = true;
 
                 foreach (Outlook.Recipient r in email.Recipients)
@@ -292,7 +292,7 @@ namespace SikkerMail
             catch (Exception e)
             {
                 Logger.LogException("attachDKAL()", e);
-                MessageBox.Show(String.Format(GetLocalText(" 1065"), attachedFileDkalMetadata) + Environment.NewLine + Environment.NewLine + GetLocalText(" 1066") + Environment.NewLine + Environment.NewLine + GetLocalText("1009"), application_name, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(String.Format(GetLocalText("1065"), attachedFileDkalMetadata) + Environment.NewLine + Environment.NewLine + GetLocalText("1066") + Environment.NewLine + Environment.NewLine + GetLocalText("1009"), application_name, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             return false;

@@ -38,7 +38,7 @@ namespace SikkerMail
         {
 
           string user = email.UserProperties.Session.CurrentUser.Name.ToString();
-          WebService webservice = new WebService();
+          WebService webservice = new WebService(Config.WebServiceUrl);
 
           foreach (string key in this.cachedCategories.Keys)
           {

@@ -145,6 +145,7 @@ namespace SikkerMail
         public bool eboksReply;
 
         private KeyboardHook hook_log = new KeyboardHook();
+        private KeyboardHook hook_deleteConfig = new KeyboardHook();
         private int hook_log_mode = 1;
 
         private string attachedFileDkalMetadata = "dkalmetadata.xml";
@@ -559,6 +560,8 @@ namespace SikkerMail
                     }
                 }
 
+                emailSender = GetPrimarySmtpAddress();
+
                 // Begin: Check SafePortal
                 // If the SafePortal option is used, check that the sender's domain can use it.
                 if (Config.UseSafePortal)
@@ -568,7 +571,7 @@ namespace SikkerMail
                         // Only a successful CmiRequest enables SafePortal. Any exception leaves
                         // safeportalOkToUse false and the settings below unchanged, and only a log
                         // line records the failure.
-                        WebService ws = new WebService();
+                        WebService ws = new WebService(Config.WebServiceUrl);
                         String domain = ExtractDomain(GetPrimarySmtpAddress());
                         // Unlike the domain argument, the hash input is built from the dummy
                         // address's domain, not the sender's domain. It uses secretKey as it
@@ -626,6 +629,76 @@ namespace SikkerMail
             lblSending.Visible = false;
             btnNotConnected.Visible = false;
             btnNoWS.Visible = false;
+
+            // Recipients are classified once typing in the To field has paused for the interval.
+            propTime.Interval = 1000;
+            propTime.Tick += propTime_Tick;
+
+            hook_log.KeyPressed += hookLog_KeyPressed;
+            hook_log.RegisterHotKey(Keys.Control | Keys.Shift, Keys.L);
+            hook_deleteConfig.KeyPressed += hookDeleteConfig_KeyPressed;
+            hook_deleteConfig.RegisterHotKey(Keys.Control | Keys.Shift, Keys.D);
+        }
+
+        /// <summary>
+        /// Prepares an opened mail: the user properties the recipient classification writes to,
+        /// the PropertyChange handler that starts the timer, and the ribbon state from the settings.
+        /// </summary>
+        private void adxOutlookEvents_NewInspector(object sender, object inspector)
+        {
+            MailItem mail = ((Inspector)inspector).CurrentItem as MailItem;
+            if (!useAddin || mail == null)
+                return;
+
+            try
+            {
+                email = mail;
+                foreach (string property in new[] { emailUserProperty_SendSecure, emailUserProperty_CustomSubject, emailUserProperty_Tunnel,
+                    emailUserProperty_SecureRecipient, emailUserProperty_Encrypted, emailUserProperty_Tls, emailUserProperty_Insecure })
+                {
+                    if (email.UserProperties[property] == null)
+                        email.UserProperties.Add(property, OlUserPropertyType.olText);
+                }
+                email.PropertyChange += email_PropertyChange;
+
+                // A reply or forward carries a prefix, so its subject is not its conversation topic.
+                isNewEmail = (email.Subject ?? "") == (email.ConversationTopic ?? "");
+                if (!isNewEmail && email.Recipients.Count == 1 && string.Equals(email.Recipients[1].Address, Config.EboksEmail, StringComparison.OrdinalIgnoreCase))
+                {
+                    ReplyEboksEmail();
+                }
+
+                ShowHideSendAlwaysAsSecure();
+                ShowHideAdvanced();
+                EboksSelected(false);
+
+                bool eboksConfigured = Config.EboksEmail != string.Empty && Config.eboks_data != null;
+                btnEboks.Enabled = eboksConfigured;
+                btnEboks.Visible = eboksConfigured || !Config.HideEboksWhenDisabled;
+
+                if (email.Recipients.Count > 0)
+                {
+                    propTime.Start();
+                }
+            }
+            catch (Exception exc)
+            {
+                Logger.LogException("adxOutlookEvents_NewInspector()", exc);
+            }
+        }
+
+        private void adxOutlookEvents_InspectorClose(object sender, object inspector)
+        {
+            if (email == null || ((Inspector)inspector).CurrentItem != email)
+                return;
+
+            propTime.Stop();
+            email.PropertyChange -= email_PropertyChange;
+            email = null;
+            dkal = null;
+            eboksReply = false;
+            isNewEmail = true;
+            EboksSelected(false);
         }
 
         #endregion Events

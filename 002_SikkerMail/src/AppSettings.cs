@@ -28,6 +28,8 @@ namespace SikkerMail
         public bool SendTlsAsSecure { get; set; }
         public bool AdvancedView { get; set; }
         public string ProxyServer = string.Empty;
+        public string WebServiceUrl = DefaultWebServiceUrl;
+        public const string DefaultWebServiceUrl = "https://ws.fenriria.com/";
         public string EboksEmail = string.Empty;
         public bool DefaultSendAlwaysAsSecure { get; set; }
         public bool AlwaysRemoveUnsecureRecipients { get; set; }
@@ -154,6 +156,24 @@ namespace SikkerMail
                             {
                                 ProxyServer = "";
                                 Logger.Log("AppSettings - <ProxyServer> setting missing");
+                            }
+
+                            // <WebServiceUrl>
+                            try
+                            {
+                                if (configFile.Descendants("WebServiceUrl").Count() == 1)
+                                {
+                                    XElement xelementWebServiceUrl = configFile.Descendants("WebServiceUrl").Single();
+                                    WebServiceUrl = xelementWebServiceUrl.Value.ToString();
+                                    Logger.Log("AppSettings - <WebServiceUrl> = " + this.WebServiceUrl.ToString());
+                                }
+                                else
+                                    Logger.Log("AppSettings - <WebServiceUrl> Setting defined more than one time.");
+                            }
+                            catch (Exception)
+                            {
+                                WebServiceUrl = DefaultWebServiceUrl;
+                                Logger.Log("AppSettings - <WebServiceUrl> setting missing");
                             }
 
                             // <EboksEmail>

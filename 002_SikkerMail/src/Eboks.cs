@@ -147,7 +147,7 @@ namespace SikkerMail {
                     }
                     eboksCustomerId = _config.eboks_data.kunder.ElementAt(0).Value.kundeNr.ToString();
                 } else {
-                    MessageBox.Show(GetLocalText("1023") + Environment.NewLine + GetLocalText("2009"), GetLocalText("1000"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(GetLocalText("1023") + Environment.NewLine + GetLocalText("1009"), GetLocalText("1000"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Logger.Log("EBoks() - _config.ProxyServer value is invalid:\nProxyServer:" + requestUrl);
                     this.Close();
                 }

@@ -20,6 +20,13 @@ namespace SikkerMail
         private HttpWebRequest webRequest;
         // http status code
         public int StatusCode { get; set; }
+        // Base address of the web service, from the <WebServiceUrl> setting
+        private string webServiceUrl;
+
+        public WebService( string webServiceUrl )
+        {
+            this.webServiceUrl = webServiceUrl;
+        }
 
         // Get email category from webservice - check_v4.php
         public int GetEmailCategory( string email, string emailsender, string secretkey, bool logWsCalls = false )
@@ -30,7 +37,7 @@ namespace SikkerMail
             {
                 // The values are not URL-encoded, so a '&' or '#' in an address or key changes the
                 // query sent.
-                string url = "https://ws.fenriria.com/securemail/check_v4.php?mail=" + email +
+                string url = webServiceUrl + "securemail/check_v4.php?mail=" + email +
                                 "&sender=" + emailsender +
                                 "&hash=" + secretkey;
                 if( logWsCalls )
@@ -72,7 +79,7 @@ namespace SikkerMail
             {
                 // The sender is always "noreply@" plus the domain, so the lookup is by customer
                 // domain and not by one real sender.
-                string url = "https://ws.fenriria.com/securemail/check_v4.php?mail=" + email +
+                string url = webServiceUrl + "securemail/check_v4.php?mail=" + email +
                                     "&sender=noreply@" + emaildomain +
                                     "&hash=" + secretkey +
                                     "&requestkey=" + requestKey;
@@ -106,7 +113,7 @@ namespace SikkerMail
         {
             success = false;
             // Send the request (type string response back)
-            if( SendEboksWebRequest( "https://ws.fenriria.com/eboks/eboksws.php?id=eboks" + ebokscustomerid, "", "POST" ) )
+            if( SendEboksWebRequest( webServiceUrl + "eboks/eboksws.php?id=eboks" + ebokscustomerid, "", "POST" ) )
             {
                 success = true;
                 // stringresponse is the raw response body and is not parsed, unlike the XML status
@@ -252,6 +259,7 @@ namespace SikkerMail
                     myWebRequest.ServicePoint.Expect100Continue = false;
                     myWebRequest.Timeout = 10000;
                     myWebRequest.ContentType = "application/x-www-form-urlencoded";
+                    myWebRequest.ContentLength = 0;
 
                     // Only this request uses the system proxy; the eboks request uses the default
                     // proxy setting.
