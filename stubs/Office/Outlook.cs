@@ -135,13 +135,19 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// Resolves "x@y", "Name &lt;x@y&gt;" or an address-book name; null when none fits.
+        /// Resolves "x@y", "Name &lt;x@y&gt;", an address-book name or its Exchange-style address;
+        /// null when none fits.
         /// </summary>
         internal AddressEntry Resolve(string text)
         {
             text = text.Trim();
             AddressEntry entry;
             if (addressBook.TryGetValue(text, out entry))
+            {
+                return entry;
+            }
+            entry = addressBook.Values.FirstOrDefault(e => string.Equals(e.Address, text, StringComparison.OrdinalIgnoreCase));
+            if (entry != null)
             {
                 return entry;
             }
