@@ -572,7 +572,7 @@ namespace SikkerMail
                         // safeportalOkToUse false and the settings below unchanged, and only a log
                         // line records the failure.
                         WebService ws = new WebService(Config.WebServiceUrl);
-                        String domain = ExtractDomain(GetPrimarySmtpAddress());
+                        String domain = ExtractDomain(emailSender);
                         // Unlike the domain argument, the hash input is built from the dummy
                         // address's domain, not the sender's domain. It uses secretKey as it
                         // stands at Startup, before AddinStartupComplete replaces it with
