@@ -37,6 +37,7 @@ static class H
     static Dictionary<MemberInfo, object> sample = new Dictionary<MemberInfo, object>();
     static Control ui;
     static Inspector open;
+    static bool stuck;
 
     static string Src([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
 
@@ -110,6 +111,9 @@ static class H
     /// <summary>Runs the action on the UI thread and passes back what it threw.</summary>
     public static void Ui(Action action)
     {
+        // After a timeout the UI thread is still stuck in that test: the rest fail at once.
+        if (stuck)
+            throw new TimeoutException("The UI thread is still stuck in an earlier test.");
         Exception error = null;
         var done = new ManualResetEventSlim();
         ui.BeginInvoke((Action)(() =>
@@ -117,7 +121,10 @@ static class H
             try { action(); } catch (Exception e) { error = e; } finally { done.Set(); }
         }));
         if (!done.Wait(TimeSpan.FromMinutes(2)))
+        {
+            stuck = true;
             throw new TimeoutException("The UI thread did not finish the test.");
+        }
         if (error != null)
             ExceptionDispatchInfo.Capture(error).Throw();
     }
