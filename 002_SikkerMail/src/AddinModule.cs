@@ -676,10 +676,7 @@ namespace SikkerMail
                 btnEboks.Enabled = eboksConfigured;
                 btnEboks.Visible = eboksConfigured || !Config.HideEboksWhenDisabled;
 
-                if (email.Recipients.Count > 0)
-                {
-                    propTime.Start();
-                }
+                propTime.Start();
             }
             catch (Exception exc)
             {

@@ -185,7 +185,7 @@ static class H
             foreach (string r in recipients)
                 mail.Recipients.Add(r);
         };
-        if (mail.Recipients.Count + recipients.Length > 0) Classified(show); else show();
+        Classified(show);
         return mail;
     }
 

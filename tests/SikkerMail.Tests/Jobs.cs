@@ -63,6 +63,18 @@ public class Jobs
     });
 
     [Fact]
+    public void J02_NewMail_ShowsItsOwnVerdictNotTheMailsBefore() => Ui(() =>
+    {
+        M.Config.WebServiceUrl = "http://127.0.0.1:1/";
+        Open("before@unknown.example");
+        Assert.Equal(("Insecure recipients (1)", true), (Caption("mnuRed"), C<ADXRibbonControl>("btnNoWS").Visible));
+        Close();
+        Open();
+        Assert.Equal(("Insecure recipients (0)", " ", false), (Caption("mnuRed"), Caption("lblSmilyText"), C<ADXRibbonControl>("btnNoWS").Visible));
+        Assert.True(C<ADXRibbonButton>("btnOkToSend").Image >= F<ImageList>(M, "imageListSikkerMail").Images.Count);
+    });
+
+    [Fact]
     public void J03_Classification_ListsEachClassAndTheVerdict() => Ui(() =>
     {
         var mail = Open("tunnel@tunnel.example", "secure@secure.example", "encrypted@encrypted.example", "Anna Andersen", "x@nowhere.example");
