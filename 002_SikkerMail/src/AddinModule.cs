@@ -568,31 +568,33 @@ namespace SikkerMail
                 {
                     try
                     {
-                        // Only a successful CmiRequest enables SafePortal. Any exception leaves
-                        // safeportalOkToUse false and the settings below unchanged, and only a log
-                        // line records the failure.
+                        // Only a CmiRequest that answers 1 enables SafePortal. An answer of 0 (not
+                        // allowed) or -1 (failed), or any exception, leaves safeportalOkToUse false
+                        // and the settings below unchanged, and only a log line records it.
                         WebService ws = new WebService(Config.WebServiceUrl);
                         String domain = ExtractDomain(emailSender);
                         // Unlike the domain argument, the hash input is built from the dummy
                         // address's domain, not the sender's domain. It uses secretKey as it
                         // stands at Startup, before AddinStartupComplete replaces it with
                         // GenerateSecretKey's result.
-                        ws.CmiRequest(DUMMY_EMAIL, domain, GenerateMD5Hash(secretKey + ExtractDomain(DUMMY_EMAIL)).ToLower(), "safeportal", Config.ExtraLogging);
-                        safeportalOkToUse = true;
-                        safeportalAskMe = Config.SafePortalAskMe;
+                        if (ws.CmiRequest(DUMMY_EMAIL, domain, GenerateMD5Hash(secretKey + ExtractDomain(DUMMY_EMAIL)).ToLower(), "safeportal", Config.ExtraLogging) == 1)
+                        {
+                            safeportalOkToUse = true;
+                            safeportalAskMe = Config.SafePortalAskMe;
 
-                        // With SafePortal available, every message defaults to secure sending and
-                        // insecure recipients are not removed. The insecure bucket is relabelled
-                        // as SafePortal instead.
-                        Config.DefaultSendAlwaysAsSecure = true;
-                        Config.AlwaysRemoveUnsecureRecipients = false;
-                        defaultText_Insecure = text_SafePortal;
+                            // With SafePortal available, every message defaults to secure sending and
+                            // insecure recipients are not removed. The insecure bucket is relabelled
+                            // as SafePortal instead.
+                            Config.DefaultSendAlwaysAsSecure = true;
+                            Config.AlwaysRemoveUnsecureRecipients = false;
+                            defaultText_Insecure = text_SafePortal;
 
-                        mnuRed.ScreenTip = text_SafePortal;
-                        mnuRed.SuperTip = supertip_Safeportal;
-                        adxRibbonGroupSikkerMail.Caption = caption_SafePortal;
+                            mnuRed.ScreenTip = text_SafePortal;
+                            mnuRed.SuperTip = supertip_Safeportal;
+                            adxRibbonGroupSikkerMail.Caption = caption_SafePortal;
 
-                        safeportalUseable = true;
+                            safeportalUseable = true;
+                        }
                     }
                     catch (Exception exc)
                     {

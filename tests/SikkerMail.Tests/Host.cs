@@ -106,7 +106,7 @@ static class H
 
     static object Get(MemberInfo m, object o) => m is PropertyInfo p ? p.GetValue(o) : ((FieldInfo)m).GetValue(o);
 
-    static void Session() => StandInHost.StartSession("Test User <user@kommune.example>", new Dictionary<string, string> { { "Anna Andersen", "anna@tls.example" } });
+    public static void Session() => StandInHost.StartSession("Test User <user@kommune.example>", new Dictionary<string, string> { { "Anna Andersen", "anna@tls.example" } });
 
     /// <summary>Runs the action on the UI thread and passes back what it threw.</summary>
     public static void Ui(Action action)

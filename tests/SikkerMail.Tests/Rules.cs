@@ -50,6 +50,26 @@ public class Rules
         finally { File.WriteAllText(UserConfig, SampleConfig); }
     });
 
+    [Theory]
+    [InlineData("Other <someone@other.example>", null)]
+    [InlineData(null, "http://127.0.0.1:1/")]
+    public void Startup_SafePortal_StaysOffWhenRefusedOrUnreachable(string user, string url) => Ui(() =>
+    {
+        if (user != null) StandInHost.StartSession(user, null);
+        if (url != null) M.Config.WebServiceUrl = url;
+        try
+        {
+            Portal(true);
+            Assert.False(M.safeportalOkToUse);
+            Assert.Equal("SecureMail", Caption("adxRibbonGroupSikkerMail"));
+        }
+        finally
+        {
+            Session();
+            Portal(false);
+        }
+    });
+
     [Fact]
     public void Startup_WithoutSettings_SaysSoAndStaysOff() => Ui(() =>
     {
