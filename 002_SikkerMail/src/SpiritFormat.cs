@@ -48,9 +48,8 @@ namespace SikkerMail {
             List<string> retVal = new List<string>();
             
             //Start by finding all pairs
-            Regex regexp = new Regex(@"((\\,|[^,])*)");
-            // This pattern can match empty text, so the list gets empty entries as well, e.g.
-            // "a,b" gives "a", "", "b", "".
+            Regex regexp = new Regex(@"((\\,|[^,])+)");
+            // Each match is a non-empty run up to the next unescaped ',', e.g. "a,b" gives "a", "b".
             foreach (Match m in regexp.Matches(input)) {
             
                 string pair = m.Groups[1].Value;
@@ -71,12 +70,13 @@ namespace SikkerMail {
             foreach (string pair in ParseCSV(input)) {
             
                 //Split the pair into key and value
-                Regex regexp = new Regex(@"((\\;|[^;])*);(.*)");
+                Regex regexp = new Regex(@"^((\\.|[^;\\])*);(.*)");
                 // The key ends at the first unescaped ';' and the rest, further ';' included, is
-                // the value, e.g. "k;v;w" gives key "k" and value "v;w".
+                // the value, e.g. "k;v;w" gives key "k" and value "v;w". A backslash always takes
+                // the next character with it, so "a\;b" has no key.
                 Match m = regexp.Match(pair);
                 
-                // Entries with no ';', including the empty ones ParseCSV returns, are skipped.
+                // Entries with no unescaped ';' are skipped.
                 if (m.Success) {
                 
                     string key = Regex.Unescape(m.Groups[1].Value);

@@ -27,6 +27,7 @@ public class Rules
     [InlineData("k1;v1,k2;v2", "k1=v1|k2=v2")]
     [InlineData(@"a\;b;c\,d,e;f;g", "a;b=c,d|e=f;g")]
     [InlineData("novalue,k;", "k=")]
+    [InlineData(@"a\;b,k;v", "k=v")]
     public void SpiritFormat_CsvPairs_SplitOnUnescapedSeparators(string value, string pairs) =>
         Assert.Equal(pairs, Pairs(SpiritFormat.ParseCSVPairs(value)));
 
