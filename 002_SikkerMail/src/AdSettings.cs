@@ -639,10 +639,11 @@ namespace SikkerMail
           {
             if (instance == null)
             {
-              instance = new AdSettings();
+              AdSettings created = new AdSettings();
               // Init catches its own exceptions, so the instance is always assigned even when AD
-              // is unreachable, with ConnectedToAD set to false.
-              instance.Init();
+              // is unreachable, with ConnectedToAD set to false. It is published only after Init.
+              created.Init();
+              instance = created;
             }
           }
         }

@@ -561,8 +561,9 @@ namespace SikkerMail
                     {
                         if (instance == null)
                         {
-                            instance = new AppSettings();
-                            instance.Init();
+                            AppSettings created = new AppSettings();
+                            created.Init();
+                            instance = created;
                         }
                     }
                 }

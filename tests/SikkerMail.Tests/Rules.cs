@@ -82,7 +82,16 @@ public class Rules
         M.Config = null;
         try
         {
-            var seen = Answer(() => StandInHost.RaiseStartup(M), Result(DialogResult.OK), Result(DialogResult.OK));
+            bool early = false;
+            // While the first caller's Init still shows its box, another thread must wait for it.
+            var seen = Answer(() => StandInHost.RaiseStartup(M), f =>
+            {
+                var other = new System.Threading.Thread(() => _ = AppSettings.Instance);
+                other.Start();
+                early = other.Join(500);
+                f.DialogResult = DialogResult.OK;
+            }, Result(DialogResult.OK));
+            Assert.False(early);
             Assert.Contains("The required configuration file is missing.", seen[0]);
             Assert.Contains("No SecureMail settings were found", seen[1]);
             Assert.False(M.useAddin);
