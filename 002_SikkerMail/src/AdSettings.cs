@@ -590,8 +590,8 @@ namespace SikkerMail
           tw.WriteLine("  <SendTlsAsSecure>" + (this.SendTlsAsSecure ? "True" : "False") + "</SendTlsAsSecure>");
           tw.WriteLine("  <DefaultSendAlwaysAsSecure>" + (this.DefaultSendAlwaysAsSecure ? "True" : "False") + "</DefaultSendAlwaysAsSecure>");
           tw.WriteLine("  <AlwaysRemoveUnsecureRecipients>" + (this.AlwaysRemoveUnsecureRecipients ? "True" : "False") + "</AlwaysRemoveUnsecureRecipients>");
-          tw.WriteLine("  <ProxyServer>" + this.ProxyServer + "</ProxyServer>");
-          tw.WriteLine("  <EboksEmailAddress>" + this.EboksEmail + "</EboksEmailAddress>");
+          tw.WriteLine("  <ProxyServer>" + System.Security.SecurityElement.Escape(this.ProxyServer) + "</ProxyServer>");
+          tw.WriteLine("  <EboksEmailAddress>" + System.Security.SecurityElement.Escape(this.EboksEmail) + "</EboksEmailAddress>");
           tw.WriteLine("  <UseSafePortal>" + (this.UseSafePortal ? "True" : "False") + "</UseSafePortal>");
           tw.WriteLine("  <SafePortalAskMe>" + (this.SafePortalAskMe ? "True" : "False") + "</SafePortalAskMe>");
           tw.WriteLine("  <NoLocalCertificate>" + (this.NoLocalCertificate ? "True" : "False") + "</NoLocalCertificate>");
@@ -604,7 +604,7 @@ namespace SikkerMail
           foreach (KeyValuePair<string, string> entry in ListValues)
           {
             // The dictionary key is written as CertAlias and the value as Name.
-            tw.WriteLine("    <postbox Name=\"" + entry.Value + "\" CertAlias=\"" + entry.Key + "\" />");
+            tw.WriteLine("    <postbox Name=\"" + System.Security.SecurityElement.Escape(entry.Value) + "\" CertAlias=\"" + System.Security.SecurityElement.Escape(entry.Key) + "\" />");
           }
           tw.WriteLine("  </CertificateMailBoxes>");
 

@@ -611,12 +611,12 @@ namespace SikkerMail
 
                     public override string ToString()
                     {
-                        // Values are inserted as given, without XML escaping. The indentation
-                        // lines the output up inside Kunde.ToString.
+                        // Names are XML-escaped. The indentation lines the output up inside
+                        // Kunde.ToString.
                         return
                             "      <Register>" + Environment.NewLine +
                             "        <ID>" + id + "</ID>" + Environment.NewLine +
-                            "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                            "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                             "      </Register>" + Environment.NewLine;
                     }
                 }
@@ -636,7 +636,7 @@ namespace SikkerMail
                     return
                         "      <Register>" + Environment.NewLine +
                         "        <ID>" + id + "</ID>" + Environment.NewLine +
-                        "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                        "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                         Res +
                         "      </Register>" + Environment.NewLine;
                 }
@@ -657,7 +657,7 @@ namespace SikkerMail
                         return
                             "      <Materiale>" + Environment.NewLine +
                             "        <ID>" + id + "</ID>" + Environment.NewLine +
-                            "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                            "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                             "      </Materiale>" + Environment.NewLine;
                     }
                 }
@@ -672,7 +672,7 @@ namespace SikkerMail
                     return
                         "      <AfsenderSystem>" + Environment.NewLine +
                         "        <ID>" + id + "</ID>" + Environment.NewLine +
-                        "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                        "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                         Res +
                         "      </AfsenderSystem>" + Environment.NewLine;
                 }
@@ -700,7 +700,7 @@ namespace SikkerMail
                             return
                                 "        <Emne>" + Environment.NewLine +
                                 "          <ID>" + id + "</ID>" + Environment.NewLine +
-                                "          <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                                "          <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                                 "        </Emne>" + Environment.NewLine;
                         }
                     }
@@ -716,7 +716,7 @@ namespace SikkerMail
                         return
                             "      <Postkasse>" + Environment.NewLine +
                             "        <ID>" + id + "</ID>" + Environment.NewLine +
-                            "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                            "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                             Res +
                             "      </Postkasse>" + Environment.NewLine;
                     }
@@ -733,7 +733,7 @@ namespace SikkerMail
                     return
                         "      <AfhentningsSystem>" + Environment.NewLine +
                         "        <ID>" + id + "</ID>" + Environment.NewLine +
-                        "        <Navn>" + navn + "</Navn>" + Environment.NewLine +
+                        "        <Navn>" + System.Security.SecurityElement.Escape(navn) + "</Navn>" + Environment.NewLine +
                         Res +
                         "      </AfhentningsSystem>" + Environment.NewLine;
                 }
@@ -765,7 +765,7 @@ namespace SikkerMail
 
                 return
                     "    <Kunde>" + Environment.NewLine +
-                    "      <KundeNr>" + kundeNr + "</KundeNr>" + Environment.NewLine +
+                    "      <KundeNr>" + System.Security.SecurityElement.Escape(kundeNr) + "</KundeNr>" + Environment.NewLine +
                     RSType +
                     AsType +
                     AfType +

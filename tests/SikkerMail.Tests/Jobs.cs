@@ -237,7 +237,7 @@ public class Jobs
     [Fact]
     public void J13_AdSettings_GroupValuesAreWrittenToTheUsersConfigAndReadBack() => Ui(() =>
     {
-        var group = SpiritFormat.ParseSettings(@"##B2SPIRIT#:#187#sikkerpost;Kommune\, Sikker Post,social;Social\;Sundhed#207#http://proxy.example:8080#209#1");
+        var group = SpiritFormat.ParseSettings(@"##B2SPIRIT#:#187#sikkerpost;Kommune\, Sikker Post,social;Social\;Sundhed,team;Team & Co#207#http://proxy.example:8080#209#1");
         var ad = new Ad
         {
             ListValues = SpiritFormat.ParseCSVPairs(group["187"]).ToDictionary(p => p.Key, p => p.Value),
@@ -247,8 +247,9 @@ public class Jobs
         try
         {
             ad.CreateLocalConfigFile();
-            var read = Settings.Load();
-            Assert.Equal(new[] { "sikkerpost=Kommune, Sikker Post", "social=Social;Sundhed" }, read.ListValues.Select(p => p.Key + "=" + p.Value));
+            AppSettings read = null;
+            Assert.Empty(Answer(() => read = Settings.Load()));
+            Assert.Equal(new[] { "sikkerpost=Kommune, Sikker Post", "social=Social;Sundhed", "team=Team & Co" }, read.ListValues.Select(p => p.Key + "=" + p.Value));
             Assert.Equal(("http://proxy.example:8080", true, false), (read.ProxyServer, read.SendTlsAsSecure, read.AdvancedView));
         }
         finally { File.WriteAllText(UserConfig, SampleConfig); }
