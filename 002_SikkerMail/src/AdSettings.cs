@@ -143,16 +143,19 @@ namespace SikkerMail
             System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(
                 (byte[])ldapEntry.Properties["tokenGroups"][i], 0);
 
-            // Translate throws if a SID cannot be mapped. One failing group aborts the whole loop,
-            // and no group settings are read.
-            System.Security.Principal.NTAccount nt = (System.Security.Principal.NTAccount)sid.Translate(typeof(System.Security.Principal.NTAccount));
+            // Translate throws if a SID cannot be mapped, such as a foreign or deleted group. That
+            // group is skipped and the others are still read.
+            System.Security.Principal.NTAccount nt;
+            try { nt = (System.Security.Principal.NTAccount)sid.Translate(typeof(System.Security.Principal.NTAccount)); }
+            catch (System.Security.Principal.IdentityNotMappedException) { continue; }
             string grp = nt.Value.ToString();
             // This keeps the part after the first backslash, so "DOMAIN\Staff" becomes "Staff".
             // With no backslash, IndexOf returns -1, the start is 0, and the full name is kept.
             string grpName = grp.Substring(grp.IndexOf("\\") + 1, grp.Length - (grp.IndexOf("\\") + 1));
-            // Each name is escaped before it goes into the filter. The terms are concatenated into
-            // one OR list, for example "(cn=Staff)(cn=Sales)".
-            groups = groups + "(cn=" + EscapeLdapFilterValue(grpName) + ")";
+            // The account name is the group's pre-Windows 2000 name, so it is matched against
+            // sAMAccountName. Each name is escaped before it goes into the filter. The terms are
+            // concatenated into one OR list, for example "(sAMAccountName=Staff)(sAMAccountName=Sales)".
+            groups = groups + "(sAMAccountName=" + EscapeLdapFilterValue(grpName) + ")";
           }
 
           // With no group names, "(|)" would be an invalid filter, so the group search is skipped.
