@@ -165,13 +165,15 @@ namespace SikkerMail
             // user object to every matching group.
             ldapSearcher.Filter = "(&(objectClass=group)(|" + groups + "))";
             Logger.Log("Search.Filer = (&(objectClass=group)(|" + groups + "))");
-            foreach (SearchResult adGroup in ldapSearcher.FindAll())
+            using (SearchResultCollection found = ldapSearcher.FindAll())
+            foreach (SearchResult adGroup in found)
             {
               DirectoryEntry group = null;
 
               group = adGroup.GetDirectoryEntry();
               System.Console.WriteLine(group.Name);
               Logger.Log("Group: " + group.Name);
+              group.Dispose();
               // Groups are processed in the order FindAll returns them. Later groups overwrite
               // scalar settings set by earlier ones. For mailboxes, the first value found for a
               // key is kept.
@@ -179,12 +181,18 @@ namespace SikkerMail
             }
           }
 
+          ldapEntry.Dispose();
           #endregion
         }
         catch
         {
           this.ConnectedToAD = false;
           Logger.Log("AdSettings() - Group. Couldn't find AD Group settings for '" + userName + "'");
+        }
+        finally
+        {
+          ldapSearcher.SearchRoot.Dispose();
+          ldapSearcher.Dispose();
         }
 
         // IsUsed is only set by the recognised setting ids that assign it. Settings such as
