@@ -325,21 +325,19 @@ namespace SikkerMail
         // again elsewhere to refresh the menus once more.
         this.propTime.Stop();
 
-        // The menu update runs on a pool thread. The lock keeps ticks that overlap from running
-        // UpdateContactsMenu at the same time.
-        System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(delegate(object state)
-          {
-            System.Threading.Monitor.Enter(this.updateLock);
+        // The menu update runs here, on the UI thread the timer ticks on, because the mail's
+        // object model and the ribbon controls may only be used there. The lock is held while
+        // UpdateContactsMenu runs.
+        System.Threading.Monitor.Enter(this.updateLock);
 
-            try
-            {
-              this.UpdateContactsMenu();
-            }
-            finally
-            {
-              System.Threading.Monitor.Exit(this.updateLock);
-            }
-          }));
+        try
+        {
+          this.UpdateContactsMenu();
+        }
+        finally
+        {
+          System.Threading.Monitor.Exit(this.updateLock);
+        }
       }
       catch (Exception ex)
       {

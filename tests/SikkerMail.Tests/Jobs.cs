@@ -86,7 +86,12 @@ public class Jobs
         Assert.False(C<ADXRibbonControl>("btnNoWS").Visible);
 
         M.Config.WebServiceUrl = "http://127.0.0.1:1/";
-        Add(mail, "new@unknown.example");
+        int ui = Environment.CurrentManagedThreadId, elsewhere = 0;
+        System.ComponentModel.PropertyChangedEventHandler changed = (s, e) => { if (Environment.CurrentManagedThreadId != ui) elsewhere++; };
+        C<ADXRibbonControl>("mnuRed").PropertyChanged += changed;
+        try { Add(mail, "new@unknown.example"); }
+        finally { C<ADXRibbonControl>("mnuRed").PropertyChanged -= changed; }
+        Assert.Equal(0, elsewhere); // the ribbon is only changed on the UI thread
         Assert.Equal("Insecure recipients (3)", Caption("mnuRed"));
         Assert.True(C<ADXRibbonControl>("btnNoWS").Visible);
     });
