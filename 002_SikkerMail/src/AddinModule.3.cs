@@ -562,11 +562,11 @@ namespace SikkerMail
                                     RemoveRecipients(localEmail);
                                     string recips = "";
                                     // Duplicate and empty entries are skipped by searching the
-                                    // already-built list; the IndexOf test is a substring match,
-                                    // so an address contained in an earlier one is also skipped.
+                                    // already-built list for the whole entry, so an address
+                                    // contained in an earlier one is still added.
                                     foreach (string addr in sendTo.Split(','))
                                     {
-                                        if (addr != "" && recips.IndexOf(addr) < 0)
+                                        if (addr != "" && ("," + recips).IndexOf("," + addr + ",") < 0)
                                         {
                                             recips = recips + addr + ",";
                                             // The returned number is appended as text only when

@@ -666,16 +666,17 @@ namespace SikkerMail
       int recipientCC = 2;
       int recipientBCC = 3;
       // Lowercased to match the lowercased list from ResolveRecipients. If no address can be
-      // extracted, the display name is added instead.
+      // extracted, the display name is looked for among the field's names and added instead.
       string tempName = ExtractEmailAddress(name).ToLower();
       string mailName = ExtractEmailName(name);
 
       try
       {
         {
-          // Substring match on the joined address list, so a name contained in a longer address
-          // also matches.
-          if (email.To != null && this.ResolveRecipients(email, mail, recipientTo).ToLower().Contains(tempName))
+          // Whole addresses of the joined list are compared, so a name contained in a longer
+          // address does not match. Without an address the field's names are searched instead,
+          // since an empty address would match every field.
+          if (email.To != null && (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientTo).ToLower().Split(';').Contains(tempName) : email.To.Contains(mailName)))
           {
             Recipient recip = null;
             if (tempName != String.Empty)
@@ -705,7 +706,7 @@ namespace SikkerMail
         {
           try
           {
-            if (this.ResolveRecipients(email, mail, recipientCC).ToLower().Contains(tempName))
+            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientCC).ToLower().Split(';').Contains(tempName) : email.CC.Contains(mailName))
             {
               Recipient recipCC = null;
               if (tempName != String.Empty)
@@ -738,7 +739,7 @@ namespace SikkerMail
         {
           try
           {
-            if (this.ResolveRecipients(email, mail, recipientBCC).ToLower().Contains(tempName))
+            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientBCC).ToLower().Split(';').Contains(tempName) : email.BCC.Contains(mailName))
             {
               Recipient recipBCC = null;
               if (tempName != String.Empty)

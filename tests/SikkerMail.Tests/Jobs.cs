@@ -158,6 +158,15 @@ public class Jobs
         Assert.Single(sent.Values, m => m.Headers.Count > 0);
         Assert.All(sent.Values, m => Assert.Contains("To: tunnel@tunnel.example; secure@secure.example", Content(m, "Recipients.txt")));
         Assert.DoesNotContain(mail, Items(OlDefaultFolders.olFolderDrafts));
+
+        // An address inside an earlier one (here in Cc), and a name with nothing in its brackets:
+        // each is on the copy once, in its own field.
+        mail = Open("hanna@tls.example", "anna@tls.example", "\"kim@tls.example ()\" <kim@tls.example>");
+        mail.Recipients[2].Type = (int)OlMailRecipientType.olCC;
+        Click("chkSendSikkert");
+        Assert.Empty(Answer(() => Assert.True(Send(mail))));
+        var tls = Items(OlDefaultFolders.olFolderSentMail).Single(m => m.Recipients[1].Name == "hanna@tls.example");
+        Assert.Equal("hanna@tls.example:1,anna@tls.example:2,kim@tls.example:1", string.Join(",", tls.Recipients.Cast<Recipient>().Select(r => r.Name + ":" + r.Type)));
     });
 
     [Fact]
