@@ -7,6 +7,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -247,21 +248,21 @@ namespace SikkerMail
         	string dkalString =
             "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
             "<EpostAfsendelseMetadata xmlns:adir=\"urn:oio:adir:dagpenge:2009.07.01\" xmlns=\"urn:oio:dkal:1.0.0\">\n" +
-            (dkal.SystemIdentifikator != "" ? "  <SystemIdentifikator>" + dkal.SystemIdentifikator + "</SystemIdentifikator>\n" : "") +
-            (dkal.MeddelelseIdentifikator != "" ? "  <MeddelelseIdentifikator>" + dkal.MeddelelseIdentifikator + "</MeddelelseIdentifikator>\n" : "") +
+            (dkal.SystemIdentifikator != "" ? "  <SystemIdentifikator>" + SecurityElement.Escape(dkal.SystemIdentifikator) + "</SystemIdentifikator>\n" : "") +
+            (dkal.MeddelelseIdentifikator != "" ? "  <MeddelelseIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseIdentifikator) + "</MeddelelseIdentifikator>\n" : "") +
             "  <AfsendelseModtager>\n" +
             (dkal.AfsendelseModtagerCPR != "" ? createCVRCPRnummerIndikator(dkal.AfsendelseModtagerCPR, "CPR", cvrcprIndexPos) : "") +
             (dkal.AfsendelseModtagerCVR != "" ? createCVRCPRnummerIndikator(dkal.AfsendelseModtagerCVR, "CVR", cvrcprIndexPos) : "") +
             "  </AfsendelseModtager>\n" +
-            (dkal.MeddelelseIndholdstypeIdentifikator != "" ? "  <MeddelelseIndholdstypeIdentifikator>" + dkal.MeddelelseIndholdstypeIdentifikator + "</MeddelelseIndholdstypeIdentifikator>\n" : "") +
-            (dkal.MeddelelseSvarTypeNavn != "" ? "  <MeddelelseSvarTypeNavn>" + dkal.MeddelelseSvarTypeNavn + "</MeddelelseSvarTypeNavn>\n" : "") +
-            (dkal.MeddelelseSvarPostkasseIdentifikator != "" ? "  <MeddelelseSvarPostkasseIdentifikator>" + dkal.MeddelelseSvarPostkasseIdentifikator + "</MeddelelseSvarPostkasseIdentifikator>\n" : "") +
-            (dkal.MeddelelseSvarEmneIdentifikator != "" ? "  <MeddelelseSvarEmneIdentifikator>" + dkal.MeddelelseSvarEmneIdentifikator + "</MeddelelseSvarEmneIdentifikator>\n" : "") +
-            (dkal.MeddelelseTraadIdentifikator != "" ? "  <MeddelelseTraadIdentifikator>" + dkal.MeddelelseTraadIdentifikator + "</MeddelelseTraadIdentifikator>\n" : "") +
-            (dkal.MeddelelseTidsfristDato != "" ? "  <MeddelelseTidsfristDato>" + dkal.MeddelelseTidsfristDato + "</MeddelelseTidsfristDato>\n" : "") +
-            (dkal.MeddelelseTidsfristTekst != "" ? "  <MeddelelseTidsfristTekst>" + dkal.MeddelelseTidsfristTekst + "</MeddelelseTidsfristTekst>\n" : "") +
-            (dkal.MeddelelseFESDmetadata != "" ? "  <MeddelelseFESDmetadata>\n<FESDsagIdentifikator>" + dkal.MeddelelseFESDmetadata + "</FESDsagIdentifikator>\n</MeddelelseFESDmetadata>\n" : "") +
-            (dkal.BilagSamling != "" ? "  <VedhaeftningSamling>\n<Vedhaeftning>\n<BilagIdentifikator>" + dkal.BilagSamling + "</BilagIdentifikator>\n</Vedhaeftning>\n</VedhaeftningSamling>\n" : "") +
+            (dkal.MeddelelseIndholdstypeIdentifikator != "" ? "  <MeddelelseIndholdstypeIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseIndholdstypeIdentifikator) + "</MeddelelseIndholdstypeIdentifikator>\n" : "") +
+            (dkal.MeddelelseSvarTypeNavn != "" ? "  <MeddelelseSvarTypeNavn>" + SecurityElement.Escape(dkal.MeddelelseSvarTypeNavn) + "</MeddelelseSvarTypeNavn>\n" : "") +
+            (dkal.MeddelelseSvarPostkasseIdentifikator != "" ? "  <MeddelelseSvarPostkasseIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseSvarPostkasseIdentifikator) + "</MeddelelseSvarPostkasseIdentifikator>\n" : "") +
+            (dkal.MeddelelseSvarEmneIdentifikator != "" ? "  <MeddelelseSvarEmneIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseSvarEmneIdentifikator) + "</MeddelelseSvarEmneIdentifikator>\n" : "") +
+            (dkal.MeddelelseTraadIdentifikator != "" ? "  <MeddelelseTraadIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseTraadIdentifikator) + "</MeddelelseTraadIdentifikator>\n" : "") +
+            (dkal.MeddelelseTidsfristDato != "" ? "  <MeddelelseTidsfristDato>" + SecurityElement.Escape(dkal.MeddelelseTidsfristDato) + "</MeddelelseTidsfristDato>\n" : "") +
+            (dkal.MeddelelseTidsfristTekst != "" ? "  <MeddelelseTidsfristTekst>" + SecurityElement.Escape(dkal.MeddelelseTidsfristTekst) + "</MeddelelseTidsfristTekst>\n" : "") +
+            (dkal.MeddelelseFESDmetadata != "" ? "  <MeddelelseFESDmetadata>\n<FESDsagIdentifikator>" + SecurityElement.Escape(dkal.MeddelelseFESDmetadata) + "</FESDsagIdentifikator>\n</MeddelelseFESDmetadata>\n" : "") +
+            (dkal.BilagSamling != "" ? "  <VedhaeftningSamling>\n<Vedhaeftning>\n<BilagIdentifikator>" + SecurityElement.Escape(dkal.BilagSamling) + "</BilagIdentifikator>\n</Vedhaeftning>\n</VedhaeftningSamling>\n" : "") +
             "</EpostAfsendelseMetadata>";
 
             string dkalFile = Path.GetTempPath() + attachedFileDkalMetadata;

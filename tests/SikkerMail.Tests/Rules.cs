@@ -155,8 +155,9 @@ public class Rules
     public void Dkal_MetadataNamesTheNthNumber(string cpr, string cvr, int n, string element) => Ui(() =>
     {
         var mail = Open();
-        M.attachDKAL(mail, new DKAL { SystemIdentifikator = "100", AfsendelseModtagerCPR = cpr, AfsendelseModtagerCVR = cvr }, n);
+        M.attachDKAL(mail, new DKAL { SystemIdentifikator = "100", AfsendelseModtagerCPR = cpr, AfsendelseModtagerCVR = cvr, MeddelelseTidsfristTekst = "Svar & <send>" }, n);
         string xml = Content(mail, "dkalmetadata.xml");
+        Assert.Equal("Svar & <send>", System.Xml.Linq.XDocument.Parse(xml).Root.Elements().Single(e => e.Name.LocalName == "MeddelelseTidsfristTekst").Value);
         Assert.Contains("  <AfsendelseModtager>\n    " + element + "\n  </AfsendelseModtager>", xml);
         Assert.DoesNotContain("MeddelelseSvar", xml);
     });
