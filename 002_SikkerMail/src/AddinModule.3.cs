@@ -708,7 +708,7 @@ namespace SikkerMail
             }
             catch (Exception e)
             {
-                Logger.Log("GetPrimarySmtpAddress() - CurrentUser: " + this.OutlookApp.ActiveExplorer().Session.CurrentUser.Name + Environment.NewLine + Environment.NewLine + e.ToString());
+                Logger.Log("GetPrimarySmtpAddress()" + Environment.NewLine + Environment.NewLine + e.ToString());
             }
             return addr;
         }

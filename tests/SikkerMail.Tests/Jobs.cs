@@ -34,6 +34,16 @@ public class Jobs
         }
         finally { Portal(false); }
         Assert.Contains("SafePortal: True", File.ReadAllText(CopyFiles.Logger.GetCurrentPath()));
+
+        // Started with no explorer window open: the start goes on without an error dialog.
+        var session = new Microsoft.Office.Interop.Outlook.Application().GetNamespace("MAPI");
+        typeof(NameSpace).GetField("<Explorer>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(session, null);
+        try { Assert.Empty(Answer(() => StandInHost.RaiseStartup(M))); }
+        finally
+        {
+            Session();
+            StandInHost.RaiseStartup(M);
+        }
     });
 
     [Theory]
