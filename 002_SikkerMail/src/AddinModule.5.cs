@@ -262,14 +262,16 @@ namespace SikkerMail
           {
             string cprcvr = doc.GetElementsByTagName("CPRnummerIdentifikator").Item(0).InnerText;
             // An identifier of exactly 8 characters is stored as CVR and any other length as CPR.
-            // The field that is not chosen keeps whatever value the reused object already had.
+            // The field that is not chosen is cleared, so a reused object keeps no earlier number.
             if (cprcvr.Length == 8)
             {
               thisdkal.AfsendelseModtagerCVR = cprcvr;
+              thisdkal.AfsendelseModtagerCPR = "";
             }
             else
             {
               thisdkal.AfsendelseModtagerCPR = cprcvr;
+              thisdkal.AfsendelseModtagerCVR = "";
             }
           }
           catch
