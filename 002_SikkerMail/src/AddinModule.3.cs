@@ -185,6 +185,7 @@ namespace SikkerMail
 
                 }
                 dkal = rec.mydkal;
+                rec.Dispose();
                 PostEBoksClick( dkal);
             }
             catch (Exception e)
@@ -206,6 +207,7 @@ namespace SikkerMail
                     SikkerMail.Eboks rec = new SikkerMail.Eboks(Local_Language, dkal);
                     rec.ShowDialog();
                     dkal = rec.mydkal;
+                    rec.Dispose();
                     PostEBoksClick( dkal);
                 }
                 catch (Exception e)

@@ -103,7 +103,9 @@ namespace SikkerMail
                             }
                         }
 
-                        if (lastWSSucess)
+                        // Only an answered lookup is cached, so the cache tells whether this
+                        // recipient was classified; lastWSSucess may hold an earlier failure.
+                        if (cachedCategories.ContainsKey(cleansedEmail))
                         {
                             cat = CheckForNoLocalCertificate(cat);
                             switch (cat % 10)
@@ -199,8 +201,14 @@ namespace SikkerMail
                 if (SMTPAddress.StartsWith("/"))
                 {
                     var objUtil = new Redemption.MAPIUtils();
-                    SMTPAddress = objUtil.HrGetOneProp(recip.AddressEntry, PR_SMTP_ADDRESS);
-                    objUtil.Cleanup();
+                    try
+                    {
+                        SMTPAddress = objUtil.HrGetOneProp(recip.AddressEntry, PR_SMTP_ADDRESS);
+                    }
+                    finally
+                    {
+                        objUtil.Cleanup();
+                    }
                 }
             }
             catch (Exception e)
@@ -228,9 +236,15 @@ namespace SikkerMail
                 if (SMTPAddress.StartsWith("/"))
                 {
                     var objUtil = new Redemption.MAPIUtils();
-                    var objEntry = objUtil.GetAddressEntryFromID(recip.EntryID);
-                    SMTPAddress = objUtil.HrGetOneProp(objEntry, PR_SMTP_ADDRESS);
-                    objUtil.Cleanup();
+                    try
+                    {
+                        var objEntry = objUtil.GetAddressEntryFromID(recip.EntryID);
+                        SMTPAddress = objUtil.HrGetOneProp(objEntry, PR_SMTP_ADDRESS);
+                    }
+                    finally
+                    {
+                        objUtil.Cleanup();
+                    }
                 }
             }
             catch (Exception e)
@@ -347,6 +361,8 @@ namespace SikkerMail
             catch (Exception e)
             {
                 Logger.LogException("attachPnummer()", e);
+                MessageBox.Show(String.Format(GetLocalText("1065"), attachedFileAttention) + Environment.NewLine + Environment.NewLine + GetLocalText("1066") + Environment.NewLine + Environment.NewLine + GetLocalText("1009"), application_name, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
             return true;
         }
@@ -379,22 +395,22 @@ namespace SikkerMail
         private static string ExtractEmailName(string email)
         {
             if (email.Contains("<"))
-                return email.Substring(0, email.IndexOf("<") - 1).ToString().Trim();
+                return email.Substring(0, email.IndexOf("<")).ToString().Trim();
             else if (email.Contains("("))
-                return email.Substring(0, email.IndexOf("(") - 1).ToString().Trim();
+                return email.Substring(0, email.IndexOf("(")).ToString().Trim();
             else
                 return email;
         }
         public void SaveToRegistry(string regKeyText, string regKeyValue)
         {
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryPath)
-                .SetValue(regKeyText, regKeyValue);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryPath))
+                key.SetValue(regKeyText, regKeyValue);
         }
         public string ReadFromRegistry(string regKeyText)
         {
-            return Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryPath)
-                .GetValue(regKeyText, "")
-                .ToString();
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryPath))
+                return key.GetValue(regKeyText, "")
+                    .ToString();
         }
     }
 }

@@ -823,7 +823,7 @@ namespace SikkerMail
       try
       {
         // The recipient is added to a copy so that the lookup never changes the mail being
-        // composed.
+        // composed; the copy is deleted after the lookup.
         MailItem tmpMail = ((MailItem)mail.Copy());
         if (!mailRecipient.Contains("@"))
         {
@@ -840,6 +840,7 @@ namespace SikkerMail
         {
           returnvalue = mailRecipient;
         }
+        tmpMail.Delete();
       }
       catch (Exception eException)
       {
