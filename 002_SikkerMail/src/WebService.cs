@@ -35,11 +35,11 @@ namespace SikkerMail
             success = false;
             try
             {
-                // The values are not URL-encoded, so a '&' or '#' in an address or key changes the
-                // query sent.
-                string url = webServiceUrl + "securemail/check_v4.php?mail=" + email +
-                                "&sender=" + emailsender +
-                                "&hash=" + secretkey;
+                // The values are URL-encoded, so a '&', '#' or '+' in an address or key cannot
+                // change the query sent.
+                string url = webServiceUrl + "securemail/check_v4.php?mail=" + Uri.EscapeDataString( email ) +
+                                "&sender=" + Uri.EscapeDataString( emailsender ) +
+                                "&hash=" + Uri.EscapeDataString( secretkey );
                 if( logWsCalls )
                 {
                     // Everything from "&hash=" on is cut before logging so the secret key never

@@ -115,6 +115,7 @@ public class Rules
     [InlineData("Anna Andersen", false, false, "TLS,Insecure")]
     [InlineData("Anna Andersen", true, true, "TLS,SendSecure")]
     [InlineData("someone@kommune.example", false, false, "Encrypted,SendSecure")]
+    [InlineData("r&d@tls.example", false, false, "TLS,Insecure")]
     public void Category_GivesTheRecipientsClass(string recipient, bool noLocalCertificate, bool tlsAsSecure, string classes) => Ui(() =>
     {
         M.Config.NoLocalCertificate = noLocalCertificate;
