@@ -50,8 +50,8 @@ namespace SikkerMail
                 // Send post request to webservice
                 if( SendWebRequest( url, "", "POST" ) )
                 {
-                    // success is set only once the request returns true; a status that could not
-                    // be read as a number still comes back here as -1.
+                    // success is set only once the request returns true, which it does only when
+                    // the status could be read as a number.
                     success = true;
 
                     if( logWsCalls )
@@ -196,8 +196,8 @@ namespace SikkerMail
             {
                 using( WebResponse WSresponse = webRequest.GetResponse() )
                 {
-                    // Errors while reading or parsing the body are only logged, so the method
-                    // still returns true and response stays -1.
+                    // Errors while reading or parsing the body are logged and the method returns
+                    // false.
                     try
                     {
                         using( Stream Responsestream = WSresponse.GetResponseStream() )
@@ -219,8 +219,10 @@ namespace SikkerMail
                                     // Get value from the xml tag - response code
                                     response = Convert.ToInt32( result.Value );
                                 }
-                                catch
+                                catch(Exception ex)
                                 {
+                                    Logger.LogException( "SendWebRequest().Status", ex );
+                                    return false;
                                 }
                             }
                         }
@@ -228,6 +230,7 @@ namespace SikkerMail
                     catch(Exception ex)
                     {
                         Logger.LogException( "SendWebRequest().GetResponseStream()", ex );
+                        return false;
                     }
                 }
             }
