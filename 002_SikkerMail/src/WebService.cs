@@ -294,6 +294,7 @@ namespace SikkerMail
                 {
                     webStatus = (int)( ( (HttpWebResponse)( ( (WebException)exception ).Response ) ).StatusCode );
                     webStatusDescription = ( ( (HttpWebResponse)( ( (WebException)exception ).Response ) ).StatusDescription );
+                    ( (WebException)exception ).Response.Close();
                 }
                 else
                 {
