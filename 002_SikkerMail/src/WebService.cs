@@ -298,13 +298,12 @@ namespace SikkerMail
                 }
                 else
                 {
-                    // StatusCode is never set to anything other than -1 in this class, so the
-                    // message box depends on the value it had before, for example one a caller
-                    // set.
+                    // StatusCode is never set to anything other than -1 in this class; the message
+                    // box below goes by webStatus.
                     StatusCode = -1;
                 }
 
-                if( StatusCode != -1 )
+                if( webStatus != -1 )
                     MessageBox.Show( "Error occourred while communicating with the webservice." + Environment.NewLine +
                                      "Message: " + webStatusDescription + Environment.NewLine +
                                      "Please contact your System administrator", "SecureMail add-in",
