@@ -230,10 +230,9 @@ namespace SikkerMail
                 _fpkValue = cmbFunktionsPostkasser.Text;
                 // The key is found by reverse lookup on the display value; if two mailboxes share
                 // a value, the first match wins. Text typed in the combo box that matches no value
-                // makes FirstOrDefault return a default pair with a null Key, and ToString then
-                // throws.
-                _fpkKey = funktionsPostkasser.Where(x => x.Value == cmbFunktionsPostkasser.Text.ToString()).FirstOrDefault().Key.ToString();
-                btnOK.Enabled = true;
+                // makes FirstOrDefault return a default pair with a null Key, and OK stays disabled.
+                _fpkKey = funktionsPostkasser.Where(x => x.Value == cmbFunktionsPostkasser.Text.ToString()).FirstOrDefault().Key;
+                btnOK.Enabled = _fpkKey != null;
             }
             else
             {
