@@ -312,6 +312,7 @@ namespace SikkerMail
                     maxTxtWidth = strTxtWidth;
                 }
             }
+            graphics.Dispose();
 
             // If nothing was measured the designer width is kept; the box is never narrowed below
             // the text width, except when the cap applies.
