@@ -208,7 +208,8 @@ namespace Services
             return Http(200, "OK", body);
         }
 
-        // The add-in does not URL-encode its values, so '+' is kept as it is (not read as a space).
+        // Values are percent-decoded; a '+' is kept as it is (not read as a space), since the add-in
+        // escapes a '+' of its own.
         static Dictionary<string, string> ParseQuery(string queryText)
         {
             Dictionary<string, string> query = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
