@@ -23,8 +23,8 @@ namespace SikkerMail
         /// </summary>
         private void adxOutlookEvents_ItemSend(Object sender, ADXOlItemSendEventArgs e)
         {
-            // Stays true unless the user cancels the key dialog, and only then is the encrypted
-            // copy skipped and the whole send cancelled.
+            // Stays true unless the user cancels the key dialog or no key is configured, and only
+            // then is the encrypted copy skipped and the whole send cancelled.
             bool encryptedOkToSend = true;
             bool sendUnsecure = true;
             bool useSafePortal = false;
@@ -295,9 +295,8 @@ namespace SikkerMail
                                                 encryptedOkToSend = true;
                                                 selectedFpkKey = string.Empty;
                                                 // With no configured keys there is nothing to
-                                                // choose, so only a warning is shown. An encrypted
-                                                // copy is still made, without a prefix, because
-                                                // selectedFpkKey stays empty.
+                                                // choose, so a warning is shown and the send is
+                                                // cancelled, as when the key dialog is cancelled.
                                                 if (Config.ListValues.Count > 0)
                                                 {
                                                     // The key used last time is read from the registry
@@ -338,6 +337,7 @@ namespace SikkerMail
                                                 else
                                                 {
                                                     MessageBox.Show(GetLocalText("1034"), GetLocalText("1035"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                    encryptedOkToSend = false;
                                                 }
 
                                                 // If the user cancels the key dialog, the whole send

@@ -177,6 +177,15 @@ public class Jobs
         Assert.Empty(Answer(() => Assert.True(Send(mail))));
         var tls = Items(OlDefaultFolders.olFolderSentMail).Single(m => m.Recipients[1].Name == "hanna@tls.example");
         Assert.Equal("hanna@tls.example:1,anna@tls.example:2,kim@tls.example:1", string.Join(",", tls.Recipients.Cast<Recipient>().Select(r => r.Name + ":" + r.Type)));
+
+        // With SafePortal but no mailbox key to encrypt with, the send is cancelled and nothing goes out.
+        M.Config.ListValues = new System.Collections.Generic.Dictionary<string, string>();
+        M.safeportalOkToUse = true;
+        int sentBefore = Items(OlDefaultFolders.olFolderSentMail).Count;
+        var nokey = Open("encrypted@encrypted.example");
+        Assert.Contains("No functional mailboxes", Answer(() => Assert.True(Send(nokey)), Result(DialogResult.OK)).Single());
+        Assert.Equal(sentBefore, Items(OlDefaultFolders.olFolderSentMail).Count);
+        Assert.Contains(nokey, Items(OlDefaultFolders.olFolderDrafts));
     });
 
     [Fact]
