@@ -348,10 +348,10 @@ namespace SikkerMail
                                                     GenerateSeparateEmail(e, ref mailItem, customSubject, emailUserProperty_Encrypted, ref encrypt_mailItem);
                                                     if (selectedFpkKey != string.Empty)
                                                     {
-                                                        // The prefix is only added when there is a key.
-                                                        // Without one, the encrypted copy goes out with the
-                                                        // plain subject.
-                                                        encrypt_mailItem.Subject = string.Format(encryption_String, encryption_Key, selectedFpkKey) + mailItem.Subject;
+                                                        // The prefix is only added when there is a key, in
+                                                        // front of the custom subject. Without one, the
+                                                        // encrypted copy goes out without the prefix.
+                                                        encrypt_mailItem.Subject = string.Format(encryption_String, encryption_Key, selectedFpkKey) + customSubject + mailItem.Subject;
                                                     }
                                                 }
                                                 else

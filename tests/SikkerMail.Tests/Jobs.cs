@@ -178,6 +178,14 @@ public class Jobs
         var tls = Items(OlDefaultFolders.olFolderSentMail).Single(m => m.Recipients[1].Name == "hanna@tls.example");
         Assert.Equal("hanna@tls.example:1,anna@tls.example:2,kim@tls.example:1", string.Join(",", tls.Recipients.Cast<Recipient>().Select(r => r.Name + ":" + r.Type)));
 
+        // A custom subject stays on the encrypted copy, behind the key prefix.
+        var custom = Open("encrypted@encrypted.example");
+        custom.Subject = "Case 7b";
+        custom.UserProperties["CustomSubject"].Value = "Sag 1: ";
+        Click("chkSendSikkert");
+        Answer(() => Assert.True(Send(custom)), Mailbox("Kommune Sikker Post"));
+        Assert.Equal("#K-sikkerpost#Sag 1: Case 7b", Items(OlDefaultFolders.olFolderSentMail).Last().Subject);
+
         // With SafePortal but no mailbox key to encrypt with, the send is cancelled and nothing goes out.
         M.Config.ListValues = new System.Collections.Generic.Dictionary<string, string>();
         M.safeportalOkToUse = true;
