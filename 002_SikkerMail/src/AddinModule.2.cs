@@ -210,10 +210,17 @@ namespace SikkerMail
                                                 // prefix only after all the copies have been sent.
                                                 mailItem.Subject = string.Format(encryption_String, encryption_Key, selectedFpkKey) + mailItem.Subject;
                                             }
-                                            // Visibility is restored on the success path and on
-                                            // the size-limit path. If an exception is thrown,
-                                            // these lines are skipped and the status controls stay
-                                            // hidden.
+                                        }
+                                        catch (System.Exception ex)
+                                        {
+                                            Logger.LogException("adxOutlookEvents_ItemSend() - Send to more than one eBoks recipient", ex);
+                                            MessageBox.Show(GetLocalText("1032"), application_name,
+                                                                                          MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        }
+                                        finally
+                                        {
+                                            // Visibility is restored on every path, also when an
+                                            // exception was thrown.
                                             lblWorking.Visible = lblWorkingBool;
                                             btnNoWS.Visible = btnNoWSBool;
                                             btnNotConnected.Visible = btnNotConnectedBool;
@@ -221,12 +228,6 @@ namespace SikkerMail
 
                                             lblSending.Visible = false;
                                             System.Threading.Thread.Sleep(100);
-                                        }
-                                        catch (System.Exception ex)
-                                        {
-                                            Logger.LogException("adxOutlookEvents_ItemSend() - Send to more than one eBoks recipient", ex);
-                                            MessageBox.Show(GetLocalText("1032"), application_name,
-                                                                                          MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         }
                                     }
                                     else
