@@ -216,6 +216,9 @@ namespace SikkerMail
                                             Logger.LogException("adxOutlookEvents_ItemSend() - Send to more than one eBoks recipient", ex);
                                             MessageBox.Show(GetLocalText("1032"), application_name,
                                                                                           MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                            // The original is kept back, since without its prefix
+                                            // and after only some of the copies it must not go out.
+                                            e.Cancel = true;
                                         }
                                         finally
                                         {
