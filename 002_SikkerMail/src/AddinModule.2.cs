@@ -766,6 +766,11 @@ namespace SikkerMail
                             {
                                 StackTrace trace = new StackTrace(ex, true);
                                 Logger.Log($"adxOutlookEvents_ItemSend() - Normal e-mail - ({trace.GetFrame(0).GetFileLineNumber()}) : {ex.ToString()}");
+                                // Some copies may have gone out already, so the unsplit
+                                // original is kept back, and the user is told it was not sent.
+                                MessageBox.Show(GetLocalText("1037"), application_name,
+                                                                MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                e.Cancel = true;
                             }
                         }
                     }
