@@ -164,7 +164,7 @@ namespace SikkerMail
 						{
 							using (StreamWriter streamWriter = new StreamWriter(this.tmpRecipient, false, Encoding.UTF8))
 							{
-								streamWriter.WriteLine((flag ? text : "") + (flag2 ? (Environment.NewLine + text2) : "") + (flag3 ? (Environment.NewLine + text4) : ""), Encoding.UTF8);
+								streamWriter.WriteLine((flag ? text : "") + (flag2 ? (Environment.NewLine + text2) : "") + (flag3 ? (Environment.NewLine + text4) : ""));
 								streamWriter.Close();
 							}
 						}
