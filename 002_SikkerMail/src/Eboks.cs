@@ -807,13 +807,13 @@ namespace SikkerMail {
         private void txtPnummer_Leave(object sender, EventArgs e) {
             if (pChanged && txtPnummer.Text != null && txtPnummer.Text != string.Empty) {
                 pChanged = false;
-                // The whole field must be exactly 10 digits, so a ';' list never reaches the
-                // per-number loop below.
-                if (!Regex.Match(txtPnummer.Text.Trim(), @"^([0-9]{10})$").Success) {
+                // The field must hold one or more 10-digit numbers separated by ';', and the loop
+                // below checks each of them.
+                if (!Regex.Match(txtPnummer.Text.Trim(), @"^(([0-9]{10});)*([0-9]{10})$").Success) {
                     MessageBox.Show(GetLocalText("2019"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     txtPnummer.Focus();
                 } else {
-                    string[] p_numbers = txtPnummer.Text.Split(';');
+                    string[] p_numbers = txtPnummer.Text.Trim().Split(';');
                     string errorstr = "";
                     int errorcount = 0;
 

@@ -261,13 +261,14 @@ static class H
     public static Action<Form> Insecure(string choice) => f => { F<RadioButton>(f, choice).PerformClick(); Press("btnOK")(f); };
 
     /// <summary>Fills the e-Boks dialog for sender system 100, material 1001, reply to mailbox 11
-    /// about 111, and saves.</summary>
+    /// about 111, and saves; the focus leaves a P-number box that was filled.</summary>
     public static Action<Form> EboksForm(string kind, string numbers, string pNumber = "") => f =>
     {
         F<ComboBox>(f, "cmbAfsenderSystem").SelectedValue = "100";
         F<ComboBox>(f, "cmbModtagerType").SelectedValue = kind;
         F<TextBox>(f, "txtCvrCpr").Text = numbers;
         F<TextBox>(f, "txtPnummer").Text = pNumber;
+        if (pNumber != "") { F<TextBox>(f, "txtPnummer").Focus(); F<Button>(f, "btnDanOgAfslut").Focus(); } // the user leaves the box
         F<ComboBox>(f, "cmbMateriale").SelectedValue = "1001";
         F<ComboBox>(f, "cmbAfhentningSystem").SelectedValue = "1";
         F<ComboBox>(f, "cmbSvartype").SelectedValue = "angivet";

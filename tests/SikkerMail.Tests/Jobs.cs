@@ -200,14 +200,14 @@ public class Jobs
     public void J08_EboksDialog_AttachesTheMetadataAndMakesEboksTheOnlyRecipient() => Ui(() =>
     {
         var mail = Open("x@nowhere.example");
-        var seen = Answer(() => Click("btnEboks"), EboksForm("CVR", "11111114", "1006959438"), SelectMailbox(1));
+        var seen = Answer(() => Click("btnEboks"), EboksForm("CVR", "11111114", "1006959438;1006959446"), SelectMailbox(1));
         Assert.Equal(new[] { "Eboks", "SelectFpk" }, seen.Select(s => s.Split(':')[0]));
         Assert.Equal(EboksAddress, mail.Recipients.Cast<Recipient>().Single().Name);
         string dkal = Content(mail, "dkalmetadata.xml");
         foreach (string part in new[] { "<SystemIdentifikator>100<", ">11111114</CVRnummerIdentifikator>", "<MeddelelseIndholdstypeIdentifikator>1001<",
             "<MeddelelseSvarTypeNavn>angivet<", "<MeddelelseSvarPostkasseIdentifikator>11<", "<MeddelelseSvarEmneIdentifikator>111<" })
             Assert.Contains(part, dkal);
-        Assert.Contains("<ProductionUnitIdentifier>1006959438</ProductionUnitIdentifier>", Content(mail, "attention.xml"));
+        Assert.Contains("<ProductionUnitIdentifier>1006959438</ProductionUnitIdentifier>\n<ProductionUnitIdentifier>1006959446</ProductionUnitIdentifier>", Content(mail, "attention.xml"));
         Assert.Equal("borgerservice", M.ReadFromRegistry("AfsenderSystemEBoks"));
         Assert.False(C<ADXRibbonControl>("mnuRed").Enabled);
 
