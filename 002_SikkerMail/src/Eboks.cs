@@ -656,10 +656,10 @@ namespace SikkerMail {
                 }
                 switch (cmbModtagerType.Text) {
                     case "CVR":
-                        mydkal.AfsendelseModtagerCVR = txtCvrCpr.Text;
+                        mydkal.AfsendelseModtagerCVR = txtCvrCpr.Text.Replace("-", "");
                         break;
                     case "CPR":
-                        mydkal.AfsendelseModtagerCPR = txtCvrCpr.Text;
+                        mydkal.AfsendelseModtagerCPR = txtCvrCpr.Text.Replace("-", "");
                         break;
                     default:
                         mydkal.AfsendelseModtagerCVR = "";
@@ -1466,7 +1466,7 @@ namespace SikkerMail {
             // SelectedValue is the bound "modtager" column, so it matches the Text checks used
             // elsewhere.
             string regex = cmbModtagerType.SelectedValue.ToString() == @"CVR" ? @"^(([0-9]{8});)*([0-9]{8})$" : @"^(([0-9]{10});)*([0-9]{10})$";
-            if (!Regex.Match(txtCvrCpr.Text.Trim(), regex).Success) {
+            if (!Regex.Match(txtCvrCpr.Text.Trim().Replace("-", ""), regex).Success) {
                 cvrcprChanged = true;
                 MessageBox.Show(string.Format(GetLocalText("2016"), cmbModtagerType.Text, (cmbModtagerType.Text == "CVR" ? "8" : "10")), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 txtCvrCpr.Focus();

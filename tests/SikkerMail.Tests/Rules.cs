@@ -127,6 +127,7 @@ public class Rules
 
     [Theory]
     [InlineData("CPR", "0113901004", "")]
+    [InlineData("CPR", "011390-1004", "")]
     [InlineData("CPR", "0113901005", "not valid (modulus 11 check failed):\n0113901005")]
     [InlineData("CVR", "11111115", "not valid (modulus 11 check failed):\n11111115")]
     [InlineData("CPR", "0113901004;0213902008", "e-Boks rejected the following cpr number:\n0213902008 - Ukendt CPR-nummer")]
@@ -139,7 +140,7 @@ public class Rules
             : Answer(() => Click("btnEboks"), EboksForm(kind, numbers), Result(DialogResult.OK), Press("btnFortryd"));
         if (refusal == "")
         {
-            Assert.Contains(">" + numbers + "</" + kind + "nummerIdentifikator>", Content(mail, "dkalmetadata.xml"));
+            Assert.Contains(">" + numbers.Replace("-", "") + "</" + kind + "nummerIdentifikator>", Content(mail, "dkalmetadata.xml"));
         }
         else
         {
