@@ -729,8 +729,8 @@ namespace SikkerMail {
 
         private void cmdSvartype_SelectedValueChanged(object sender, EventArgs e) {
             // SelectedValue is null while the list is being bound or when nothing is selected, and
-            // ToString would then throw.
-            switch (cmbSvartype.SelectedValue.ToString()) {
+            // is then handled as an unknown reply type.
+            switch (cmbSvartype.SelectedValue?.ToString()) {
                 case "standard":
                     // Reply types other than "angivet" cannot have a mailbox or subject, so these
                     // are cleared and locked. IsRequiredDataEntered only asks for them under
@@ -1483,7 +1483,7 @@ namespace SikkerMail {
 
             // A mailbox and subject are required only for "angivet". The "0" value is the blank
             // placeholder row added when loading.
-            if (cmbSvartype.SelectedValue.ToString() == "angivet") {
+            if (cmbSvartype.SelectedValue?.ToString() == "angivet") {
                 if (cmbPostbox.SelectedValue == null || cmbPostbox.SelectedValue.ToString() == "0") {
                     MessageBox.Show(GetLocalText("2010").Substring(0, GetLocalText("2010").Length - 1) + " " + GetLocalText("2044"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     cmbPostbox.Focus();
