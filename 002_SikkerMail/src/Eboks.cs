@@ -1397,7 +1397,8 @@ namespace SikkerMail {
                     xdoc.Load(reader);
                     modtagernavn = eboksResponse.HentHttpResponseSlutbrugerNavn(xdoc);
                 }
-            } catch (WebException ex) {
+            } catch (WebException ex) when (ex.Response != null) {
+                // A timeout or a failed connection has no response and is logged below.
                 reader = new XmlTextReader(ex.Response.GetResponseStream());
                 xdoc.Load(reader);
                 if (eboksResponse.CheckHttpResponseFejlKode(xdoc, ref xmlErrorText, ref xmlErrorCode, ref xmlErrorIndikator)) {
