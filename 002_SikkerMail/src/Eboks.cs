@@ -1136,7 +1136,7 @@ namespace SikkerMail {
                                     errorMessage2 = GetLocalText("2042") + ": " + xmlErrorCode + " - " + xmlErrorText + Environment.NewLine + xmlErrorIndikator;
                                     Logger.Log("E-boks access error. " + errorMessage2);
                                 }
-                            } else if (Convert.ToInt32(xmlErrorCode) < 0) {
+                            } else if (eboksResult == -2 || Convert.ToInt32(xmlErrorCode) < 0) {
                                 errOk167Count++;
                                 if (errorMessage3 == "") {
                                     errorMessage3 = GetLocalText("2042") + ": " + GetLocalText("2043") + ": " + xmlErrorIndikator + " - " + xmlErrorText;
