@@ -585,6 +585,7 @@ namespace SikkerMail {
                 string cvrOrCpr = txtCvrCpr.Text.Trim().Replace("-", "");
                 if (cvrOrCpr.EndsWith(";")) {
                     txtCvrCpr.Text = txtCvrCpr.Text.Substring(0, txtCvrCpr.Text.Trim().Length - 1);
+                    cvrOrCpr = cvrOrCpr.Substring(0, cvrOrCpr.Length - 1);
                 }
 
                 if (Regex.Match(cvrOrCpr, regex).Success) {
