@@ -1361,6 +1361,8 @@ namespace SikkerMail {
                         Logger.Log(String.Format("CheckCvrCpr() - WebException error - ({0}) : {1}", oST.GetFrame(0).GetFileLineNumber(), er.ToString()));
                     }
                     return -2;
+                } finally {
+                    ex.Response?.Close();
                 }
             } catch (Exception ex) {
                 System.Diagnostics.StackTrace oST = new System.Diagnostics.StackTrace(ex, true);
@@ -1405,6 +1407,7 @@ namespace SikkerMail {
                 if (eboksResponse.CheckHttpResponseFejlKode(xdoc, ref xmlErrorText, ref xmlErrorCode, ref xmlErrorIndikator)) {
                     Logger.Log("GetSlutbrugerData() - Response Error code:\n" + xdoc.InnerXml.ToString());
                 }
+                ex.Response.Close();
             } catch (Exception ex) {
                 Logger.LogException("GetSlutbrugerData()", ex);
             }
@@ -1620,6 +1623,7 @@ namespace SikkerMail {
                     maxwidth2 = tmpwidth;
                 }
             }
+            g.Dispose();
 
             if (maxwidth2 > vertScrollBarWidth) {
                 if (maxwidth2 > maxwidth) {
