@@ -47,7 +47,7 @@ static class H
     {
         Environment.SetEnvironmentVariable("programdata", Path.Combine(Tmp, "pd"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Tmp, "cfg"));
-        string shipped = Path.Combine(Root, "002_SikkerMail", "ProgramData", "SecureMail");
+        string shipped = Path.Combine(Root, "SikkerMail", "ProgramData", "SecureMail");
         Directory.CreateDirectory(Path.Combine(Tmp, "pd", "SecureMail"));
         File.Copy(Path.Combine(shipped, "App.config"), Path.Combine(Tmp, "pd", "SecureMail", "App.config"));
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -299,7 +299,7 @@ public class Jobs
     [Fact]
     public void J14_CopyFiles_StartsAndItsLoggerWritesUnderTheUsersLogs()
     {
-        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(Root, "001_CopyFiles", "bin", Build, "net48", "CopyFiles.exe") + "\"") { UseShellExecute = false });
+        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(Root, "CopyFiles", "bin", Build, "net48", "CopyFiles.exe") + "\"") { UseShellExecute = false });
         Assert.True(p.WaitForExit(60000));
         Assert.Equal(0, p.ExitCode);
         string entry = "J14 " + Guid.NewGuid();
