@@ -30,29 +30,29 @@ namespace SikkerMail
 				{
 					File.Delete(tmpRecipient);
 				}
-				bool flag = false;
-				bool flag2 = false;
-				bool flag3 = false;
-				string text = "To: ";
-				string text2 = "Cc: ";
-				string text3 = "Bcc: ";
-				string text4 = "Other: ";
+				bool hasTo = false;
+				bool hasCc = false;
+				bool hasOther = false;
+				string toLine = "To: ";
+				string ccLine = "Cc: ";
+				string bccLine = "Bcc: ";
+				string otherLine = "Other: ";
 				// -1 marks a count that could not be read. If any property read throws, its count
 				// stays -1, the mismatch test fires, and the file is written.
-				int num = -1;
-				int num2 = -1;
-				int num3 = -1;
-				int num4 = -1;
-				int num5 = -1;
+				int tunnelCount = -1;
+				int encryptedCount = -1;
+				int secureRecipientCount = -1;
+				int tlsCount = -1;
+				int insecureCount = -1;
 				try
 				{
 					// Each count is the number of commas. A stored "a,b," gives 3 parts, minus 1 =
 					// 2, so the count is only right when every entry ends with a comma.
-					num = email.UserProperties[emailUserProperty_Tunnel].Value.ToString().Split(',').GetLength(0) - 1;
-					num2 = email.UserProperties[emailUserProperty_Encrypted].Value.ToString().Split(',').GetLength(0) - 1;
-					num3 = email.UserProperties[emailUserProperty_SecureRecipient].Value.ToString().Split(',').GetLength(0) - 1;
-					num4 = email.UserProperties[emailUserProperty_Tls].Value.ToString().Split(',').GetLength(0) - 1;
-					num5 = email.UserProperties[emailUserProperty_Insecure].Value.ToString().Split(',').GetLength(0) - 1;
+					tunnelCount = email.UserProperties[emailUserProperty_Tunnel].Value.ToString().Split(',').GetLength(0) - 1;
+					encryptedCount = email.UserProperties[emailUserProperty_Encrypted].Value.ToString().Split(',').GetLength(0) - 1;
+					secureRecipientCount = email.UserProperties[emailUserProperty_SecureRecipient].Value.ToString().Split(',').GetLength(0) - 1;
+					tlsCount = email.UserProperties[emailUserProperty_Tls].Value.ToString().Split(',').GetLength(0) - 1;
+					insecureCount = email.UserProperties[emailUserProperty_Insecure].Value.ToString().Split(',').GetLength(0) - 1;
 				}
 				catch (System.Exception ex)
 				{
@@ -61,123 +61,123 @@ namespace SikkerMail
 						"CreateRecipientFiles() - Count different recipients types:",
 						Environment.NewLine,
 						"Tunnel:",
-						num.ToString(),
+						tunnelCount.ToString(),
 						Environment.NewLine,
 						"Encrypted:",
-						num2.ToString(),
+						encryptedCount.ToString(),
 						Environment.NewLine,
 						"SecureRecipient:",
-						num3.ToString(),
+						secureRecipientCount.ToString(),
 						Environment.NewLine,
 						"TLS:",
-						num4.ToString(),
+						tlsCount.ToString(),
 						Environment.NewLine,
 						"Insecure:",
-						num5.ToString()
+						insecureCount.ToString()
 					}), ex);
 				}
 				// One mismatching count is enough to rebuild the file.
-				if (email.Recipients.Count != num || email.Recipients.Count != num2 || email.Recipients.Count != num3 || email.Recipients.Count != num4 || email.Recipients.Count != num5)
+				if (email.Recipients.Count != tunnelCount || email.Recipients.Count != encryptedCount || email.Recipients.Count != secureRecipientCount || email.Recipients.Count != tlsCount || email.Recipients.Count != insecureCount)
 				{
 					try
 					{
-						foreach (Recipient obj in email.Recipients)
+						foreach (Recipient recipient in email.Recipients)
 						{
-							string arg = string.Empty;
+							string address = string.Empty;
 							// Addresses without "@" are resolved to SMTP form through
 							// GetSMTPAddressForRecipients.
-							if (obj.Address.ToString().Contains("@"))
+							if (recipient.Address.ToString().Contains("@"))
 							{
-								arg = obj.Address.ToString();
+								address = recipient.Address.ToString();
 							}
 							else
 							{
-								arg = this.GetSMTPAddressForRecipients(obj);
+								address = this.GetSMTPAddressForRecipients(recipient);
 							}
 							// A display name that already contains "@" is written bare. Otherwise
 							// the address is added in angle brackets.
-							string arg2 = obj.Name + (obj.Name.Contains("@") ? "" : (" <" + arg + ">"));
-							switch ((OlMailRecipientType)obj.Type)
+							string entry = recipient.Name + (recipient.Name.Contains("@") ? "" : (" <" + address + ">"));
+							switch ((OlMailRecipientType)recipient.Type)
 							{
 								case OlMailRecipientType.olTo:
-									text = text + arg2 + "; ";
+									toLine = toLine + entry + "; ";
 									break;
 								case OlMailRecipientType.olCC:
-									text2 = text2 + arg2 + "; ";
+									ccLine = ccLine + entry + "; ";
 									break;
 								case OlMailRecipientType.olBCC:
-									text3 = text3 + arg2 + "; ";
+									bccLine = bccLine + entry + "; ";
 									break;
 								default:
-									text4 = text4 + arg2 + "; ";
+									otherLine = otherLine + entry + "; ";
 									break;
 							}
 						}
 					}
-					catch (System.Exception ex2)
+					catch (System.Exception ex)
 					{
-						Logger.LogException("CreateRecipientFiles() - Create recipients", ex2);
+						Logger.LogException("CreateRecipientFiles() - Create recipients", ex);
 					}
 					try
 					{
 						// Finding ";" means at least one recipient was added. The trailing "; " is
 						// cut off, so "To: A; B; " becomes "To: A; B".
-						if (text.Contains(";"))
+						if (toLine.Contains(";"))
 						{
-							flag = true;
-							text = text.Substring(0, text.LastIndexOf(";")).Trim();
+							hasTo = true;
+							toLine = toLine.Substring(0, toLine.LastIndexOf(";")).Trim();
 						}
 					}
-					catch (System.Exception ex3)
+					catch (System.Exception ex)
 					{
-						Logger.LogException("CreateRecipientFiles() - TO", ex3);
+						Logger.LogException("CreateRecipientFiles() - TO", ex);
 					}
 					try
 					{
-						if (text2.Contains(";"))
+						if (ccLine.Contains(";"))
 						{
-							flag2 = true;
-							text2 = text2.Substring(0, text2.LastIndexOf(";")).Trim();
+							hasCc = true;
+							ccLine = ccLine.Substring(0, ccLine.LastIndexOf(";")).Trim();
 						}
 					}
-					catch (System.Exception ex4)
+					catch (System.Exception ex)
 					{
-						Logger.LogException("CreateRecipientFiles() - CC", ex4);
+						Logger.LogException("CreateRecipientFiles() - CC", ex);
 					}
 					try
 					{
-						if (text4.Contains(";"))
+						if (otherLine.Contains(";"))
 						{
-							flag3 = true;
-							text4 = text4.Substring(0, text4.LastIndexOf(";")).Trim();
+							hasOther = true;
+							otherLine = otherLine.Substring(0, otherLine.LastIndexOf(";")).Trim();
 						}
 					}
-					catch (System.Exception ex5)
+					catch (System.Exception ex)
 					{
-						Logger.LogException("CreateRecipientFiles() - Other", ex5);
+						Logger.LogException("CreateRecipientFiles() - Other", ex);
 					}
 					// Bcc recipients are collected but never written. A file with only Bcc
 					// recipients is not created.
-					if (flag || flag2 || flag3)
+					if (hasTo || hasCc || hasOther)
 					{
 						try
 						{
 							using (StreamWriter streamWriter = new StreamWriter(this.tmpRecipient, false, Encoding.UTF8))
 							{
-								streamWriter.WriteLine((flag ? text : "") + (flag2 ? (Environment.NewLine + text2) : "") + (flag3 ? (Environment.NewLine + text4) : ""));
+								streamWriter.WriteLine((hasTo ? toLine : "") + (hasCc ? (Environment.NewLine + ccLine) : "") + (hasOther ? (Environment.NewLine + otherLine) : ""));
 								streamWriter.Close();
 							}
 						}
-						catch (System.Exception ex6)
+						catch (System.Exception ex)
 						{
-							Logger.LogException("CreateRecipientFiles() - Error creating Recipients.txt", ex6);
+							Logger.LogException("CreateRecipientFiles() - Error creating Recipients.txt", ex);
 						}
 					}
 				}
 			}
-			catch (System.Exception ex7)
+			catch (System.Exception ex)
 			{
-				Logger.LogException("CreateRecipientFiles()", ex7);
+				Logger.LogException("CreateRecipientFiles()", ex);
 			}
 		}
 	}
