@@ -56,25 +56,12 @@ namespace SikkerMail
 				}
 				catch (System.Exception ex)
 				{
-					Logger.LogException(string.Concat(new string[]
-					{
-						"CreateRecipientFiles() - Count different recipients types:",
-						Environment.NewLine,
-						"Tunnel:",
-						tunnelCount.ToString(),
-						Environment.NewLine,
-						"Encrypted:",
-						encryptedCount.ToString(),
-						Environment.NewLine,
-						"SecureRecipient:",
-						secureRecipientCount.ToString(),
-						Environment.NewLine,
-						"TLS:",
-						tlsCount.ToString(),
-						Environment.NewLine,
-						"Insecure:",
-						insecureCount.ToString()
-					}), ex);
+					Logger.LogException("CreateRecipientFiles() - Count different recipients types:" + Environment.NewLine +
+						"Tunnel:" + tunnelCount + Environment.NewLine +
+						"Encrypted:" + encryptedCount + Environment.NewLine +
+						"SecureRecipient:" + secureRecipientCount + Environment.NewLine +
+						"TLS:" + tlsCount + Environment.NewLine +
+						"Insecure:" + insecureCount, ex);
 				}
 				// One mismatching count is enough to rebuild the file.
 				if (email.Recipients.Count != tunnelCount || email.Recipients.Count != encryptedCount || email.Recipients.Count != secureRecipientCount || email.Recipients.Count != tlsCount || email.Recipients.Count != insecureCount)
@@ -86,9 +73,9 @@ namespace SikkerMail
 							string address = string.Empty;
 							// Addresses without "@" are resolved to SMTP form through
 							// GetSMTPAddressForRecipients.
-							if (recipient.Address.ToString().Contains("@"))
+							if (recipient.Address.Contains("@"))
 							{
-								address = recipient.Address.ToString();
+								address = recipient.Address;
 							}
 							else
 							{
