@@ -303,13 +303,13 @@ namespace SikkerMail
                     // name seen for a certificate alias wins.
                     if (!ListValues.ContainsKey(key))
                     {
-                      string value2 = values[key];
-                      ListValues.Add(key, value2);
+                      string mailboxName = values[key];
+                      ListValues.Add(key, mailboxName);
                       // LongestMailboxText must be non-null before the first mailbox is added. It
                       // tracks the longest display name seen.
-                      if (value2.Length > LongestMailboxText.Length)
+                      if (mailboxName.Length > LongestMailboxText.Length)
                       {
-                        this.LongestMailboxText = value2;
+                        this.LongestMailboxText = mailboxName;
                       }
                     }
                   }

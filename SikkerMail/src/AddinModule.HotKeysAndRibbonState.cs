@@ -32,7 +32,7 @@ namespace SikkerMail
       if (email != null)
       {
         string catString = "";
-        string deString;
+        string configString;
 
         try
         {
@@ -50,29 +50,29 @@ namespace SikkerMail
         }
         catch { }
 
-        deString = "";
+        configString = "";
         try
         {
           int i = 0;
           foreach (string key in this.Config.ListValues.Keys)
           {
-            deString += "Mailbox (" + i++ + "): Key: " + key + "  Display value: " + this.Config.ListValues[key] + Environment.NewLine;
+            configString += "Mailbox (" + i++ + "): Key: " + key + "  Display value: " + this.Config.ListValues[key] + Environment.NewLine;
           }
 
-          deString += " AdvancedView: = " + this.Config.AdvancedView + Environment.NewLine;
-          deString += " SendTlsAsSecure: = " + this.Config.SendTlsAsSecure + Environment.NewLine;
-          deString += " DefaultSendAlwaysAsSecure: = " + this.Config.DefaultSendAlwaysAsSecure + Environment.NewLine;
-          deString += " ForcedSendSecure: = " + this.Config.ForcedSendSecure + Environment.NewLine;
-          deString += " AlwaysRemoveUnsecureRecipients: = " + this.Config.AlwaysRemoveUnsecureRecipients + Environment.NewLine;
-          deString += " ProxyServer: = " + this.Config.ProxyServer + Environment.NewLine;
-          deString += " EboksEmailAddress: = " + this.Config.EboksEmail + Environment.NewLine;
-          deString += " UseSafePortal: = " + this.Config.UseSafePortal + Environment.NewLine;
-          deString += " SafePortalAskMe: = " + this.Config.SafePortalAskMe + Environment.NewLine;
-          deString += " NoLocalCertificate: = " + this.Config.NoLocalCertificate + Environment.NewLine;
-          deString += " MultipleEboksAccounts: = " + this.Config.MultipleEboksAccounts + Environment.NewLine;
-          deString += " HideEboksIconWhenDisabled: = " + this.Config.HideEboksWhenDisabled + Environment.NewLine;
-          deString += " ShowTlsAsYellow: = " + this.Config.TLSColorYellow + Environment.NewLine;
-          deString += " ExtraLogging: = " + this.Config.ExtraLogging + Environment.NewLine;
+          configString += " AdvancedView: = " + this.Config.AdvancedView + Environment.NewLine;
+          configString += " SendTlsAsSecure: = " + this.Config.SendTlsAsSecure + Environment.NewLine;
+          configString += " DefaultSendAlwaysAsSecure: = " + this.Config.DefaultSendAlwaysAsSecure + Environment.NewLine;
+          configString += " ForcedSendSecure: = " + this.Config.ForcedSendSecure + Environment.NewLine;
+          configString += " AlwaysRemoveUnsecureRecipients: = " + this.Config.AlwaysRemoveUnsecureRecipients + Environment.NewLine;
+          configString += " ProxyServer: = " + this.Config.ProxyServer + Environment.NewLine;
+          configString += " EboksEmailAddress: = " + this.Config.EboksEmail + Environment.NewLine;
+          configString += " UseSafePortal: = " + this.Config.UseSafePortal + Environment.NewLine;
+          configString += " SafePortalAskMe: = " + this.Config.SafePortalAskMe + Environment.NewLine;
+          configString += " NoLocalCertificate: = " + this.Config.NoLocalCertificate + Environment.NewLine;
+          configString += " MultipleEboksAccounts: = " + this.Config.MultipleEboksAccounts + Environment.NewLine;
+          configString += " HideEboksIconWhenDisabled: = " + this.Config.HideEboksWhenDisabled + Environment.NewLine;
+          configString += " ShowTlsAsYellow: = " + this.Config.TLSColorYellow + Environment.NewLine;
+          configString += " ExtraLogging: = " + this.Config.ExtraLogging + Environment.NewLine;
         }
         catch { }
 
@@ -140,7 +140,7 @@ namespace SikkerMail
                      addins + Environment.NewLine +
                      "Config: " + Environment.NewLine +
                      "----------" + Environment.NewLine +
-                     deString + Environment.NewLine +
+                     configString + Environment.NewLine +
                      "E-Boks Config: " + Environment.NewLine +
                      "----------" + Environment.NewLine +
                      eboks_data + Environment.NewLine +

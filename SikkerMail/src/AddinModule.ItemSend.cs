@@ -34,7 +34,7 @@ namespace SikkerMail
             int listCounter = 0;
             string removedRecipients = string.Empty;
             string unsecureList = string.Empty;
-            string InsecureListForClient = string.Empty;
+            string EncryptedListForClient = string.Empty;
 
             try
             {
@@ -293,8 +293,8 @@ namespace SikkerMail
                                         if (mailItem.UserProperties[emailUserProperty_Encrypted] != null &&
                                                     !string.IsNullOrWhiteSpace(mailItem.UserProperties[emailUserProperty_Encrypted].Value.ToString()))
                                         {
-                                            InsecureListForClient = mailItem.UserProperties[emailUserProperty_Encrypted].Value.ToString();
-                                            if (InsecureListForClient != string.Empty)
+                                            EncryptedListForClient = mailItem.UserProperties[emailUserProperty_Encrypted].Value.ToString();
+                                            if (EncryptedListForClient != string.Empty)
                                             {
                                                 encryptedOkToSend = true;
                                                 selectedFpkKey = string.Empty;
@@ -310,7 +310,7 @@ namespace SikkerMail
 
                                                     if (Config.ListValues.Count > 1)
                                                     {
-                                                        SendDialog sendDialog = new SendDialog(Local_Language, InsecureListForClient, Config.ListValues, selectedFpkKey);
+                                                        SendDialog sendDialog = new SendDialog(Local_Language, EncryptedListForClient, Config.ListValues, selectedFpkKey);
                                                         if (sendDialog.ShowDialog() == DialogResult.OK)
                                                         {
                                                             selectedFpkKey = sendDialog.fpkKey;
@@ -325,7 +325,7 @@ namespace SikkerMail
                                                     }
                                                     else
                                                     {
-                                                        SendDialog sendDialog = new SendDialog(Local_Language, InsecureListForClient, Config.ListValues);
+                                                        SendDialog sendDialog = new SendDialog(Local_Language, EncryptedListForClient, Config.ListValues);
                                                         if (sendDialog.ShowDialog() == DialogResult.OK)
                                                         {
                                                             selectedFpkKey = sendDialog.fpkKey;
