@@ -38,7 +38,6 @@ namespace SikkerMail
         {
 
           string user = email.UserProperties.Session.CurrentUser.Name.ToString();
-          WebService webservice = new WebService(Config.WebServiceUrl);
 
           foreach (string key in this.cachedCategories.Keys)
           {
@@ -662,11 +661,6 @@ namespace SikkerMail
     {
       int recipientType = 0;
 
-      string mailString = String.Empty;
-      string resolveString = String.Empty;
-      int recipientTo = 1;
-      int recipientCC = 2;
-      int recipientBCC = 3;
       // Lowercased to match the lowercased list from ResolveRecipients. If no address can be
       // extracted, the display name is looked for among the field's names and added instead.
       string tempName = ExtractEmailAddress(name).ToLower();
@@ -678,7 +672,7 @@ namespace SikkerMail
           // Whole addresses of the joined list are compared, so a name contained in a longer
           // address does not match. Without an address the field's names are searched instead,
           // since an empty address would match every field.
-          if (email.To != null && (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientTo).ToLower().Split(';').Contains(tempName) : email.To.Contains(mailName)))
+          if (email.To != null && (tempName != String.Empty ? this.ResolveRecipients(email, mail, (int)OlMailRecipientType.olTo).ToLower().Split(';').Contains(tempName) : email.To.Contains(mailName)))
           {
             Recipient recip = null;
             if (tempName != String.Empty)
@@ -708,7 +702,7 @@ namespace SikkerMail
         {
           try
           {
-            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientCC).ToLower().Split(';').Contains(tempName) : email.CC.Contains(mailName))
+            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, (int)OlMailRecipientType.olCC).ToLower().Split(';').Contains(tempName) : email.CC.Contains(mailName))
             {
               Recipient recipCC = null;
               if (tempName != String.Empty)
@@ -741,7 +735,7 @@ namespace SikkerMail
         {
           try
           {
-            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, recipientBCC).ToLower().Split(';').Contains(tempName) : email.BCC.Contains(mailName))
+            if (tempName != String.Empty ? this.ResolveRecipients(email, mail, (int)OlMailRecipientType.olBCC).ToLower().Split(';').Contains(tempName) : email.BCC.Contains(mailName))
             {
               Recipient recipBCC = null;
               if (tempName != String.Empty)
@@ -787,10 +781,6 @@ namespace SikkerMail
           if (!mailAdress.Contains("@"))
           {
             mailAdress = this.RetrieveEmail(mail, mailAdress);
-            if (mailAdress == string.Empty)
-            {
-              mailAdress = string.Empty;
-            }
           }
 
           if (mailAdress != string.Empty)

@@ -137,7 +137,7 @@ namespace SikkerMail
                                                     {
                                                         // Copies are created in the Outbox folder, so they
                                                         // are stored there before Send() is called.
-                                                        MAPIFolder objOutboxFolder = OutlookApp.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderOutbox) as MAPIFolder;
+                                                        MAPIFolder objOutboxFolder = OutlookApp.GetNamespace("MAPI").GetDefaultFolder(OlDefaultFolders.olFolderOutbox);
 
                                                         MailItem newEmail = (MailItem)(objOutboxFolder.Items.Add(0));
                                                         newEmail.Subject = mailItem.Subject.ToString();

@@ -630,7 +630,7 @@ namespace SikkerMail {
         }
 
         private void btnGetCvrCprInfo_Click(object sender, EventArgs e) {
-            string modtagerinfo = GetSlutbrugerData(txtCvrCpr.Text);
+            GetSlutbrugerData(txtCvrCpr.Text);
         }
 
         private void btnFortryd_Click(object sender, EventArgs e) {

@@ -128,7 +128,6 @@ namespace SikkerMail
         // Handle webrequest towards eboks afhentningssystem webservice
         private bool SendEboksWebRequest( string url, string postData, string Method = "POST" )
         {
-            string webData = string.Empty;
             // response is reset to -1 so an older status code can never be read after this call.
             response = -1;
 
@@ -187,8 +186,6 @@ namespace SikkerMail
         // Send webrequest - checkweb
         private bool SendWebRequest( string url, string postData, string Method = "POST" )
         {
-            string webData = string.Empty;
-
             // Create web request object
             response = -1;
             webRequest = CreateWebRequest( url, Method );
@@ -290,7 +287,7 @@ namespace SikkerMail
             {
                 // A timeout or a failed connection has no response, so no HTTP code or description
                 // is available.
-                if( ( ( (WebException)exception ).Response == null ) == false )
+                if( ( (WebException)exception ).Response != null )
                 {
                     webStatus = (int)( ( (HttpWebResponse)( ( (WebException)exception ).Response ) ).StatusCode );
                     webStatusDescription = ( ( (HttpWebResponse)( ( (WebException)exception ).Response ) ).StatusDescription );
