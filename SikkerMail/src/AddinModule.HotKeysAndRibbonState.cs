@@ -329,15 +329,9 @@ namespace SikkerMail
         // The menu update runs here, on the UI thread the timer ticks on, because the mail's
         // object model and the ribbon controls may only be used there. The lock is held while
         // UpdateContactsMenu runs.
-        System.Threading.Monitor.Enter(this.updateLock);
-
-        try
+        lock (this.updateLock)
         {
           this.UpdateContactsMenu();
-        }
-        finally
-        {
-          System.Threading.Monitor.Exit(this.updateLock);
         }
       }
       catch (Exception ex)
