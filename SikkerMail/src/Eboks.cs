@@ -345,7 +345,7 @@ namespace SikkerMail {
 
                 // The register id comes from the first customer only. The send step and the name
                 // lookup both use it.
-                registerId = dtRegister.Rows[0].ItemArray[0].ToString();
+                registerId = dtRegister.Rows[0].ItemArray[constRegisterId].ToString();
 
                 if (mydkal != null) {
                     string systemIdentifikator = removeLeadingZeroes(mydkal.AfsenderSystemIdentifikator);
