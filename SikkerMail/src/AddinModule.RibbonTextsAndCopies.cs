@@ -539,7 +539,7 @@ namespace SikkerMail
         {
             try
             {
-                string files = "";
+                string recipientTypes = "";
                 if (email.UserProperties[emailUserProperty] != null)
                 {
                     if (!string.IsNullOrWhiteSpace(email.UserProperties[emailUserProperty].Value.ToString()))
@@ -572,12 +572,12 @@ namespace SikkerMail
                                         {
                                             recips = recips + addr + ",";
                                             // The returned number is appended as text only when
-                                            // not already present, so "files" collects distinct
+                                            // not already present, so "recipientTypes" collects distinct
                                             // values, e.g. 1, 2, 1 gives "12".
-                                            int file = AddEmailRecipient(email, localEmail, addr);
-                                            if (!files.Contains(file.ToString()))
+                                            int recipientType = AddEmailRecipient(email, localEmail, addr);
+                                            if (!recipientTypes.Contains(recipientType.ToString()))
                                             {
-                                                files = files + file.ToString();
+                                                recipientTypes = recipientTypes + recipientType.ToString();
                                             }
                                         }
                                     }
