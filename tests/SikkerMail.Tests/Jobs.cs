@@ -1,4 +1,5 @@
-// One test per job of JOBS.md, each going through the add-in as the host joins it (see Host.cs).
+// One test per job of the add-in and of CopyFiles, each going through the add-in as the host
+// joins it (see Host.cs).
 using System;
 using System.IO;
 using System.Linq;
@@ -16,7 +17,7 @@ public class Jobs
     public Jobs() => Reset();
 
     [Fact]
-    public void J01_Startup_LoadsTextsSettingsSafePortalAndLog() => Ui(() =>
+    public void Startup_LoadsTextsSettingsSafePortalAndLog() => Ui(() =>
     {
         Assert.True(M.useAddin);
         Assert.Equal("Send securely", Caption("chkSendSikkert"));
@@ -50,7 +51,7 @@ public class Jobs
     [InlineData(false, false, false, EboksAddress, false, false, true, true)]
     [InlineData(true, true, true, EboksAddress, false, true, false, true)]
     [InlineData(false, true, false, "", true, true, true, false)]
-    public void J02_OpenAndClose_SetTheRibbonFromTheSettings(bool advanced, bool alwaysSecure, bool forced, string eboks, bool hideEboks,
+    public void OpenAndClose_SetTheRibbonFromTheSettings(bool advanced, bool alwaysSecure, bool forced, string eboks, bool hideEboks,
         bool pressed, bool enabled, bool eboksShown) => Ui(() =>
     {
         M.Config.AdvancedView = advanced;
@@ -73,7 +74,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J02_NewMail_ShowsItsOwnVerdictNotTheMailsBefore() => Ui(() =>
+    public void NewMail_ShowsItsOwnVerdictNotTheMailsBefore() => Ui(() =>
     {
         M.Config.WebServiceUrl = "http://127.0.0.1:1/";
         Open("before@unknown.example");
@@ -85,7 +86,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J03_Classification_ListsEachClassAndTheVerdict() => Ui(() =>
+    public void Classification_ListsEachClassAndTheVerdict() => Ui(() =>
     {
         var mail = Open("tunnel@tunnel.example", "secure@secure.example", "encrypted@encrypted.example", "Anna Andersen", "x@nowhere.example");
         Assert.Equal(new[] { "Encryption ok (1)", "Tunnelmail ok (1)", "Secure Recipient ok (1)", "TLS ok (1)", "Insecure recipients (2)" },
@@ -107,7 +108,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J04_SendSecureCheckBox_TurnsSecureSendingOnAndRelabelsForSafePortal() => Ui(() =>
+    public void SendSecureCheckBox_TurnsSecureSendingOnAndRelabelsForSafePortal() => Ui(() =>
     {
         Open("x@nowhere.example");
         Click("chkSendSikkert");
@@ -128,7 +129,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J05_AdvancedViewCheckBox_ShowsAndHidesTheAdvancedMenus() => Ui(() =>
+    public void AdvancedViewCheckBox_ShowsAndHidesTheAdvancedMenus() => Ui(() =>
     {
         M.Config.AdvancedView = true;
         Open();
@@ -143,7 +144,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J06_Smiley_ShowsTheAboutDialog() => Ui(() =>
+    public void Smiley_ShowsTheAboutDialog() => Ui(() =>
     {
         string version = null;
         var seen = Answer(() => Click("btnOkToSend"), f => { version = F<Label>(f, "lblVersion").Text; Press("btnOK")(f); });
@@ -152,7 +153,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J07_SecureSend_SendsOneCopyPerClassAndDeletesTheOriginal() => Ui(() =>
+    public void SecureSend_SendsOneCopyPerClassAndDeletesTheOriginal() => Ui(() =>
     {
         M.Config.SendTlsAsSecure = true;
         var mail = Open("tunnel@tunnel.example", "secure@secure.example", "encrypted@encrypted.example", "Anna Andersen", "x@nowhere.example");
@@ -197,7 +198,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J08_EboksDialog_AttachesTheMetadataAndMakesEboksTheOnlyRecipient() => Ui(() =>
+    public void EboksDialog_AttachesTheMetadataAndMakesEboksTheOnlyRecipient() => Ui(() =>
     {
         var mail = Open("x@nowhere.example");
         var seen = Answer(() => Click("btnEboks"), EboksForm("CVR", "11111114", "1006959438;1006959446"), SelectMailbox(1));
@@ -217,7 +218,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J09_EboksSend_GivesEachNumberItsOwnCopyAndMetadata() => Ui(() =>
+    public void EboksSend_GivesEachNumberItsOwnCopyAndMetadata() => Ui(() =>
     {
         var mail = EboksMail("0113901004;0213902008;0313903000", 1000);
         Assert.Empty(Answer(() => Assert.False(Send(mail))));
@@ -231,7 +232,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J10_EboksReply_ReadsTheOriginalsMetadataBack() => Ui(() =>
+    public void EboksReply_ReadsTheOriginalsMetadataBack() => Ui(() =>
     {
         var original = (MailItem)Folder(OlDefaultFolders.olFolderInbox).Items.Add();
         original.Subject = "Svar på brev";
@@ -249,7 +250,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J11_SupportLogHotKey_TurnsTheMailIntoAReportToSupport() => Ui(() =>
+    public void SupportLogHotKey_TurnsTheMailIntoAReportToSupport() => Ui(() =>
     {
         var mail = Open("x@nowhere.example");
         mail.Subject = "Hello";
@@ -263,7 +264,7 @@ public class Jobs
     [Theory]
     [InlineData(DialogResult.Yes, false)]
     [InlineData(DialogResult.No, true)]
-    public void J12_DeleteConfigHotKey_DeletesTheUsersConfigAfterYes(DialogResult answer, bool kept) => Ui(() =>
+    public void DeleteConfigHotKey_DeletesTheUsersConfigAfterYes(DialogResult answer, bool kept) => Ui(() =>
     {
         try
         {
@@ -276,7 +277,7 @@ public class Jobs
     });
 
     [Fact]
-    public void J13_AdSettings_GroupValuesAreWrittenToTheUsersConfigAndReadBack() => Ui(() =>
+    public void AdSettings_GroupValuesAreWrittenToTheUsersConfigAndReadBack() => Ui(() =>
     {
         var group = SpiritFormat.ParseSettings(@"##B2SPIRIT#:#187#sikkerpost;Kommune\, Sikker Post,social;Social\;Sundhed,team;Team & Co#207#http://proxy.example:8080#209#1");
         var ad = new Ad
@@ -297,12 +298,12 @@ public class Jobs
     });
 
     [Fact]
-    public void J14_CopyFiles_StartsAndItsLoggerWritesUnderTheUsersLogs()
+    public void CopyFiles_StartsAndItsLoggerWritesUnderTheUsersLogs()
     {
         var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(Root, "CopyFiles", "bin", Build, "net48", "CopyFiles.exe") + "\"") { UseShellExecute = false });
         Assert.True(p.WaitForExit(60000));
         Assert.Equal(0, p.ExitCode);
-        string entry = "J14 " + Guid.NewGuid();
+        string entry = "CopyFiles " + Guid.NewGuid();
         CopyFiles.Logger.Log(entry);
         string path = CopyFiles.Logger.GetCurrentPath().Replace('\\', '/');
         Assert.Equal(Path.Combine(Tmp, "cfg", "SecureMail", "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".txt"), path);
