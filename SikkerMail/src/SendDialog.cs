@@ -167,9 +167,10 @@ namespace SikkerMail
             }
 
             ResizeCombobox(cmbFunktionsPostkasser, funktionspostkasser, 340);
-            // Setting Text can raise SelectedValueChanged when defaultfpk matches an item, which
-            // fills fpkKey and fpkValue and enables OK.
-            cmbFunktionsPostkasser.Text = defaultfpk;
+            // A default that is a mailbox's key is shown as its display name. Setting Text can
+            // raise SelectedValueChanged when that matches an item, which fills fpkKey and
+            // fpkValue and enables OK.
+            cmbFunktionsPostkasser.Text = funktionspostkasser.Where(x => x.Key == defaultfpk).Select(x => x.Value).FirstOrDefault() ?? defaultfpk;
             tabControlSendDialog.SelectedTab = tabPage1;
         }
 

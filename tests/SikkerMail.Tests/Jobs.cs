@@ -184,8 +184,19 @@ public class Jobs
         custom.Subject = "Case 7b";
         custom.UserProperties["CustomSubject"].Value = "Sag 1: ";
         Click("chkSendSikkert");
-        Answer(() => Assert.True(Send(custom)), Mailbox("Kommune Sikker Post"));
-        Assert.Equal("#K-sikkerpost#Sag 1: Case 7b", Items(OlDefaultFolders.olFolderSentMail).Last().Subject);
+        Answer(() => Assert.True(Send(custom)), Mailbox("Kommune Borgerservice"));
+        Assert.Equal("#K-borgerservice#Sag 1: Case 7b", Items(OlDefaultFolders.olFolderSentMail).Last().Subject);
+
+        // The next time, the key that send saved preselects its mailbox, and Continue is enabled at once.
+        var again = Open("encrypted@encrypted.example");
+        again.Subject = "Case 7c";
+        Click("chkSendSikkert");
+        Answer(() => Assert.True(Send(again)), f =>
+        {
+            Assert.Equal(("Kommune Borgerservice", true), (F<ComboBox>(f, "cmbFunktionsPostkasser").SelectedItem, F<Button>(f, "btnOK").Enabled));
+            Press("btnOK")(f);
+        });
+        Assert.Equal("#K-borgerservice#Case 7c", Items(OlDefaultFolders.olFolderSentMail).Last().Subject);
 
         // With SafePortal but no mailbox key to encrypt with, the send is cancelled and nothing goes out.
         M.Config.ListValues = new System.Collections.Generic.Dictionary<string, string>();
